@@ -742,8 +742,7 @@ internal partial class Module
   }
 
   /// <summary>
-  /// Divides the distance to the end-of-storage slot at +12 by 100, so the result counts allocated
-  /// slots, not only those in use.
+  /// Divides the distance to the last slot at +8 by 100, so the result counts the attributes in use.
   /// </summary>
   public static unsafe uint MpCount(std.mp* list)
   {
@@ -752,7 +751,7 @@ internal partial class Module
     if (first == 0u)
       count = 0;
     else
-      count = (*(int*)((byte*)list + 12) - (int)first) / 100;
+      count = (*(int*)((byte*)list + 8) - (int)first) / 100;
     return (uint)count;
   }
 

@@ -4,22 +4,6 @@ using System.Security;
 
 internal unsafe partial class Module
 {
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern void delete(void* p0);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern void LeaveCriticalSection(_RTL_CRITICAL_SECTION* p0);
-
-    /// <summary>
-    /// This is the Win32 critical section. Each Enter must be matched by a Leave on the same
-    /// thread, and a thread may enter again one it already holds.
-    /// </summary>
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern void EnterCriticalSection(_RTL_CRITICAL_SECTION* p0);
-
     /// <summary>
     /// Two dispatchers match only when both 32-bit words, at offsets 0 and 4, are equal.
     /// </summary>
@@ -566,10 +550,10 @@ internal unsafe partial class Module
         {
             do
             {
-                DispatcherEraseTree(e, *(DispatcherTree._Node**)((byte*)h + 8));
+                DispatcherEraseTree(e, (DispatcherTree._Node*)*(int*)((byte*)h + 8));
                 // The left link has to be read before the node is deleted, because reading it
                 // afterwards would touch freed memory.
-                h = *(DispatcherTree._Node**)h;
+                h = (DispatcherTree._Node*)*(int*)h;
                 // The current node is deleted only after its right subtree has been freed and its
                 // left link has been saved.
                 delete(_Rootnode);
@@ -615,8 +599,8 @@ internal unsafe partial class Module
         {
             do
             {
-                ListenerEraseTree(e, *(ListenerTree._Node**)((byte*)h + 8));
-                h = *(ListenerTree._Node**)h;
+                ListenerEraseTree(e, (ListenerTree._Node*)*(int*)((byte*)h + 8));
+                h = (ListenerTree._Node*)*(int*)h;
                 delete(_Rootnode);
                 _Rootnode = h;
             }

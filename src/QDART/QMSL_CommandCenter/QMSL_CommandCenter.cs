@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using static Module;
 
 namespace QDART.QMSL_CommandCenter
 {
@@ -347,6 +348,16 @@ namespace QDART.QMSL_CommandCenter
         /// code still holds a pointer to it.
         /// </summary>
         unsafe AsyncMsgCB m_cbDelegate;
+
+        /// <summary>
+        /// Creates m_cbDelegate from QmslDebugLogReceived and registers it with the phone library
+        /// as a debug-log callback.
+        /// </summary>
+        unsafe CAsyncDispatcher()
+        {
+            this.m_cbDelegate = new AsyncMsgCB(QmslDebugLogReceived);
+            QLIB_AddDebugLogCallback(this.m_cbDelegate);
+        }
 
         /// <summary>
         /// Lazily creates the single shared dispatcher. The null check is not synchronized, so two
