@@ -41,11 +41,11 @@ using System.Runtime.InteropServices;
 
 [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CQMSL_Async_LogPacket { }
 [StructLayout(LayoutKind.Sequential, Size = 80)] internal struct CQMSL_Async_Message { }
-[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct LogPacketList { internal struct iterator { int p; } internal struct const_iterator { int p; } }
-[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct MessageList { internal struct iterator { int p; } internal struct const_iterator { int p; } }
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct PacketVector { internal struct iterator { int p; } internal struct const_iterator { int p; } }
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct MessageVector { internal struct iterator { int p; } internal struct const_iterator { int p; } }
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct UintVector { internal struct iterator { int p; } internal struct const_iterator { int p; } }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct LogPacketList { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct MessageList { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct PacketVector { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct MessageVector { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct UintVector { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
 [StructLayout(LayoutKind.Sequential, Size = 72)] internal struct CQMSL_Async_LogCollector { }
 /// <summary>+4 lock, +60 MessageList, +72 file name (std::string), +100 next message id.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 104)] internal struct CQMSL_Async_MessageCollector { }
@@ -57,8 +57,8 @@ using System.Runtime.InteropServices;
 /// <summary>+4 a DispatcherMap.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct CQMSL_Async_Listener { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct DispatcherWithHandle { } }
-[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct DispatcherMap { internal struct iterator { int p; } internal struct const_iterator { int p; } }
-[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct ListenerMap { internal struct iterator { int p; } internal struct const_iterator { int p; } }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct DispatcherMap { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct ListenerMap { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
 [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct DispatcherTree { [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct _Node { } }
 [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct ListenerTree { [StructLayout(LayoutKind.Sequential, Size = 20)] internal struct _Node { } }
 [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct UintAllocator { }
@@ -111,10 +111,10 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 40)] internal struct logic_error { }
     [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct dp { }
     /// <summary>Vector of dp: +4 first, +8 last, +12 end of storage.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct dz { internal struct iterator { int p; } internal struct const_iterator { int p; } }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mo { internal struct iterator { int p; } internal struct const_iterator { int p; } }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mp { internal struct iterator { int p; } internal struct const_iterator { int p; } }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mq { internal struct iterator { int p; } internal struct const_iterator { int p; } }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct dz { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mo { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mp { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mq { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
     [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct hq { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct nj { }
     /// <summary>Format flags at +12.</summary>
