@@ -1,5 +1,5 @@
 /// <summary>
-/// The band table (DESIGN.md "Band helper"), indexed by band type. Frequencies are kept in whole kHz
+/// The band table (README "Band helper"), indexed by band type. Frequencies are kept in whole kHz
 /// and divided by 1000 once, so that results such as 2140 MHz come out exact.
 /// </summary>
 internal static class CBandHandler

@@ -9,7 +9,7 @@ using System.Xml.Linq;
 using static Module;
 
 /// <summary>
-/// NV handling (DESIGN.md "NV handling"). The state follows the API table; zeroed it is empty:
+/// NV handling (README "NV items"). The state follows the API table; zeroed it is empty:
 /// +528496 the definitions (XmlAttributeDefinition: +4 first, +8 last, +12 end of 100-byte
 /// XmlAttribute), +528512 the values (+4 an array of std::string, one per definition index, empty =
 /// no value; +8 its count), +528528 the read filter and +528544 the write filter (std.mq of wstring

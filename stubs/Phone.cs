@@ -175,12 +175,6 @@ internal unsafe partial class Module
             QDART.Stubs.PhoneStandIn.LogPacketCallbacks.Add(callback);
     }
 
-    public static void QLIB_RemoveLogPacketCallback(AsyncMsgCB callback)
-    {
-        lock (QDART.Stubs.PhoneStandIn.LogPacketCallbacks)
-            QDART.Stubs.PhoneStandIn.LogPacketCallbacks.Remove(callback);
-    }
-
     /// <summary>Reads an NV item: *size is in the buffer's capacity, out the item's length.</summary>
     public static byte QLIB_ReadNVItem(void* h, int nvId, byte* buffer, int* size)
     {
