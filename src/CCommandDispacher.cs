@@ -9,7 +9,7 @@ internal unsafe partial struct CCommandDispacher
 {
     private static CCommandDispacher* instance;
 
-    private static CCmdCtr_HandleManager* HandleManager(CCommandDispacher* self) => (CCmdCtr_HandleManager*)*(int*)((byte*)self + 528484);
+    internal static CCmdCtr_HandleManager* HandleManager(CCommandDispacher* self) => (CCmdCtr_HandleManager*)*(int*)((byte*)self + 528484);
 
     /// <summary>Creates the dispatcher, its handle manager and its API table on the first call.</summary>
     public static CCommandDispacher* QMSL_GetCmdDispacher()
@@ -108,10 +108,10 @@ internal unsafe partial class Module
         uint waitMs;
         if (TryReadUShortArg(self, &comPort) == 0 || TryReadUIntArg(self, &waitMs) == 0)
             return 0;
-        return (byte)(OpenComPort((CCmdCtr_HandleManager*)*(int*)((byte*)self + 528484), comPort, waitMs) != null ? 1 : 0);
+        return (byte)(OpenComPort(CCommandDispacher.HandleManager(self), comPort, waitMs) != null ? 1 : 0);
     }
 
     /// <summary>The phone handle of the dispatcher's handle manager.</summary>
     public static void* GetPhoneHandle(bool checkPhoneConnection, int timeInternalSecs) =>
-        GetPhoneHandle((CCmdCtr_HandleManager*)*(int*)((byte*)CCommandDispacher.QMSL_GetCmdDispacher() + 528484), checkPhoneConnection, timeInternalSecs);
+        GetPhoneHandle(CCommandDispacher.HandleManager(CCommandDispacher.QMSL_GetCmdDispacher()), checkPhoneConnection, timeInternalSecs);
 }
