@@ -162,7 +162,7 @@ internal partial class Module
     {
         // This sets the hexadecimal base flag inside the base-field mask, which clears any decimal
         // or octal flag first.
-        SetIosFlags(_Iosbase, 512, 3584);
+        SetIosFlags(_Iosbase, 2048, 3584);
         return _Iosbase;
     }
 

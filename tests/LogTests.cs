@@ -115,4 +115,13 @@ public unsafe class LogTests
         DestroyUintVector(codes);
         delete(filter);
     }
+
+    [Fact]
+    public void Hex_ReplacesTheDecimalBaseWithHexadecimal()
+    {
+        byte* stream = stackalloc byte[24];
+        *(int*)(stream + 12) = 512 | 1;
+        Hex((std.ios_base*)stream);
+        Assert.Equal(2048 | 1, *(int*)(stream + 12));
+    }
 }
