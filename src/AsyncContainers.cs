@@ -18,8 +18,6 @@ internal unsafe partial class Module
         return target;
     }
 
-    public static CQMSL_Async_LogPacket* gts(CQMSL_Async_LogPacket* target, CQMSL_Async_LogPacket* source) => CopyConstructPacket(target, source);
-
     public static CQMSL_Async_LogPacket* AssignPacket(CQMSL_Async_LogPacket* target, CQMSL_Async_LogPacket* source)
     {
         if (target != source)
@@ -32,13 +30,13 @@ internal unsafe partial class Module
 
     public static void FreeBuffer(uint buffer) => delete((void*)buffer);
 
-    public static void kiq(CQMSL_Async_LogPacket* first, CQMSL_Async_LogPacket* last, PacketAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
+    public static void DestroyPacketsCore(CQMSL_Async_LogPacket* first, CQMSL_Async_LogPacket* last, PacketAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; first != last; first = (CQMSL_Async_LogPacket*)((byte*)first + 8))
             ReleasePacket(first);
     }
 
-    public static void kix(CQMSL_Async_LogPacket* first, uint count, CQMSL_Async_LogPacket* value, PacketAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
+    public static void UninitializedFillPacketsCore(CQMSL_Async_LogPacket* first, uint count, CQMSL_Async_LogPacket* value, PacketAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; count > 0u; count--, first = (CQMSL_Async_LogPacket*)((byte*)first + 8))
             CopyConstructPacket(first, value);
@@ -55,18 +53,15 @@ internal unsafe partial class Module
     public static CQMSL_Async_LogPacket* UninitializedCopyPacketsCore(PacketVector.iterator first, PacketVector.iterator last, CQMSL_Async_LogPacket* dest, PacketAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag) =>
         UninitializedMovePacketRange(DereferencePacketIterator(&first), DereferencePacketIterator(&last), dest, allocator, tag);
 
-    public static CQMSL_Async_LogPacket* kiv(PacketVector.iterator first, PacketVector.iterator last, CQMSL_Async_LogPacket* dest, PacketAllocator* allocator) =>
-        UninitializedCopyPackets(first, last, dest, allocator);
-
     /// <summary>Releases every packet, frees the nodes and leaves the head linked to itself.</summary>
-    public static void grz(LogPacketList* list)
+    public static void ClearLogPacketList(LogPacketList* list)
     {
         int head = *(int*)((byte*)list + 4);
         int node = *(int*)head;
         while (node != head)
         {
             int next = *(int*)node;
-            ReleasePacket(LogPacketNodeValue((std.jt._Node*)node));
+            ReleasePacket(LogPacketNodeValue((std.LogPacketListTypes._Node*)node));
             delete((void*)node);
             node = next;
         }
@@ -84,8 +79,8 @@ internal unsafe partial class Module
 
     public static void DestructMessage(CQMSL_Async_Message* message)
     {
-        leh(GetMessageName(message));
-        leh(GetMessageText(message));
+        DestroyText(GetMessageName(message));
+        DestroyText(GetMessageText(message));
     }
 
     public static void DestructNode(std.MessageListTypes._Node* node) => DestructMessage(NodeValue(node));
@@ -172,16 +167,12 @@ internal unsafe partial class Module
         *it = (int)next;
     }
 
-    public static void kdf(DispatcherMap.const_iterator* it) => TreeIncrement((int*)it, 21);
+    public static void DispatcherTreeIncrement(DispatcherMap.const_iterator* it) => TreeIncrement((int*)it, 21);
 
-    public static void kfm(DispatcherMap.const_iterator* it) => kdf(it);
-
-    public static void kep(ListenerMap.const_iterator* it) => TreeIncrement((int*)it, 17);
-
-    public static void kfl(ListenerMap.const_iterator* it) => kep(it);
+    public static void ListenerTreeIncrement(ListenerMap.const_iterator* it) => TreeIncrement((int*)it, 17);
 
     /// <summary>The first node whose key is not less than the key; the head when none.</summary>
-    public static DispatcherTree._Node* keu(DispatcherMap* map, CQMSL_Async_Listener.DispatcherWithHandle* key)
+    public static DispatcherTree._Node* DispatcherTreeLowerBound(DispatcherMap* map, CQMSL_Async_Listener.DispatcherWithHandle* key)
     {
         byte* found = TreeLink(map, 4);
         for (byte* node = TreeLink(found, 4); node[21] == 0;)
@@ -195,7 +186,7 @@ internal unsafe partial class Module
     }
 
     /// <summary>The first node whose key is greater than the key; the head when none.</summary>
-    public static DispatcherTree._Node* kew(DispatcherMap* map, CQMSL_Async_Listener.DispatcherWithHandle* key)
+    public static DispatcherTree._Node* DispatcherTreeUpperBound(DispatcherMap* map, CQMSL_Async_Listener.DispatcherWithHandle* key)
     {
         byte* found = TreeLink(map, 4);
         for (byte* node = TreeLink(found, 4); node[21] == 0;)
@@ -208,7 +199,7 @@ internal unsafe partial class Module
         return (DispatcherTree._Node*)found;
     }
 
-    public static ListenerTree._Node* kfd(ListenerMap* map, CQMSL_Async_Listener** key)
+    public static ListenerTree._Node* ListenerTreeLowerBound(ListenerMap* map, CQMSL_Async_Listener** key)
     {
         byte* found = TreeLink(map, 4);
         for (byte* node = TreeLink(found, 4); node[17] == 0;)
@@ -221,7 +212,7 @@ internal unsafe partial class Module
         return (ListenerTree._Node*)found;
     }
 
-    public static ListenerTree._Node* kfg(ListenerMap* map, CQMSL_Async_Listener** key)
+    public static ListenerTree._Node* ListenerTreeUpperBound(ListenerMap* map, CQMSL_Async_Listener** key)
     {
         byte* found = TreeLink(map, 4);
         for (byte* node = TreeLink(found, 4); node[17] == 0;)
@@ -235,15 +226,15 @@ internal unsafe partial class Module
     }
 
     /// <summary>Adds the number of steps from first to last to *off.</summary>
-    public static void kgk(DispatcherMap.iterator first, DispatcherMap.iterator last, uint* off, std.bidirectional_iterator_tag tag)
+    public static void DispatcherIteratorDistanceCore(DispatcherMap.iterator first, DispatcherMap.iterator last, uint* off, std.bidirectional_iterator_tag tag)
     {
-        for (; *(int*)&first != *(int*)&last; kdf((DispatcherMap.const_iterator*)&first))
+        for (; *(int*)&first != *(int*)&last; DispatcherTreeIncrement((DispatcherMap.const_iterator*)&first))
             ++*off;
     }
 
-    public static void kgm(ListenerMap.iterator first, ListenerMap.iterator last, uint* off, std.bidirectional_iterator_tag tag)
+    public static void ListenerIteratorDistanceCore(ListenerMap.iterator first, ListenerMap.iterator last, uint* off, std.bidirectional_iterator_tag tag)
     {
-        for (; *(int*)&first != *(int*)&last; kep((ListenerMap.const_iterator*)&first))
+        for (; *(int*)&first != *(int*)&last; ListenerTreeIncrement((ListenerMap.const_iterator*)&first))
             ++*off;
     }
 
@@ -261,7 +252,7 @@ internal unsafe partial class Module
     }
 
     /// <summary>Copy-constructs a listener: its first word and a copy of its map under a new head.</summary>
-    public static CQMSL_Async_Listener* kai(CQMSL_Async_Listener* target, CQMSL_Async_Listener* source)
+    public static CQMSL_Async_Listener* CopyConstructListener(CQMSL_Async_Listener* target, CQMSL_Async_Listener* source)
     {
         byte* head = (byte*)DispatcherNodeAllocate(null, 1u);
         byte* sourceHead = TreeLink(source, 8);
@@ -288,7 +279,7 @@ internal unsafe partial class Module
     }
 
     /// <summary>Destroys a listener: frees its map's nodes and head.</summary>
-    public static void kaj(CQMSL_Async_Listener* listener)
+    public static void DestructListener(CQMSL_Async_Listener* listener)
     {
         byte* head = TreeLink(listener, 8);
         if (head == null)

@@ -34,7 +34,7 @@ internal unsafe partial struct CCommandDispacher
     {
         int count = *(int*)((byte*)self + 528492);
         byte* entry = (byte*)*(int*)((byte*)self + 528488) + count * sizeof(ApiFuncPtrStruct);
-        SetText((MessageHeader*)entry, name);
+        SetText((std.@string*)entry, name);
         *(delegate*<CCommandDispacher*, byte>*)(entry + 32) = function;
         *(int*)((byte*)self + 528492) = count + 1;
     }
@@ -43,7 +43,7 @@ internal unsafe partial struct CCommandDispacher
     {
         byte* entry = (byte*)*(int*)((byte*)self + 528488);
         for (int i = 0; i < *(int*)((byte*)self + 528492); i++, entry += sizeof(ApiFuncPtrStruct))
-            if (GetText((MessageHeader*)entry) == apiName)
+            if (GetText((std.@string*)entry) == apiName)
                 return (ApiFuncPtrStruct*)entry;
         return null;
     }
@@ -57,7 +57,7 @@ internal unsafe partial struct CCommandDispacher
         ApiFuncPtrStruct* api = FindApi(self, apiName);
         if (api == null)
             return 0;
-        eyy((CCmdParams*)((byte*)self + 262188));
+        ResetParams((CCmdParams*)((byte*)self + 262188));
         memmove((byte*)self + 262188, (byte*)self + 8, 24u);
         new Span<byte>((byte*)self + 8, 24).Clear();
         return (*(delegate*<CCommandDispacher*, byte>*)((byte*)api + 32))(self);
@@ -81,10 +81,10 @@ internal unsafe partial struct CCommandDispacher
 
     public static byte QMSL_CmdDispatcher_AddParam(CCommandDispacher* self, string param)
     {
-        MessageHeader text = default;
+        std.@string text = default;
         SetText(&text, param);
-        eyz((CCmdParams*)((byte*)self + 8), &text);
-        leh(&text);
+        AddParam((CCmdParams*)((byte*)self + 8), &text);
+        DestroyText(&text);
         return 1;
     }
 
@@ -94,9 +94,9 @@ internal unsafe partial struct CCommandDispacher
 
     public static byte QMSL_CmdDispatcher_Reset(CCommandDispacher* self) => ResetCommandDispatcher(self);
 
-    public static void QMSL_SetPhoneHandleForNVItemHandling(CCommandDispacher* self) => ffi(self, (int)Module.GetPhoneHandle(HandleManager(self), true, 0));
+    public static void QMSL_SetPhoneHandleForNVItemHandling(CCommandDispacher* self) => SetNvPhoneHandle(self, (int)Module.GetPhoneHandle(HandleManager(self), true, 0));
 
-    public static void QMSL_ResetPhoneHandleForNVItemHandling(CCommandDispacher* self) => ffi(self, 0);
+    public static void QMSL_ResetPhoneHandleForNVItemHandling(CCommandDispacher* self) => SetNvPhoneHandle(self, 0);
 }
 
 internal unsafe partial class Module

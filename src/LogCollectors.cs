@@ -161,11 +161,11 @@ internal unsafe partial class Module
     public static byte QMSL_TL_CTL_Atom_set_async_filename(CQMSL_Async_MessageCollector* ctx, void* hPhone, string fileName)
     {
         byte[] name = Encoding.UTF8.GetBytes(fileName ?? "");
-        MessageHeader* text = (MessageHeader*)((byte*)ctx + 72);
+        std.@string* text = (std.@string*)((byte*)ctx + 72);
         _RTL_CRITICAL_SECTION* lockSection = (_RTL_CRITICAL_SECTION*)((byte*)ctx + 4);
         EnterCriticalSection(lockSection);
-        lqc(text, (uint)name.Length);
-        name.CopyTo(new Span<byte>(lgo(text), name.Length));
+        ResizeText(text, (uint)name.Length);
+        name.CopyTo(new Span<byte>(TextCStr(text), name.Length));
         LeaveCriticalSection(lockSection);
         return 1;
     }
@@ -215,8 +215,8 @@ internal unsafe partial class Module
         CQMSL_Async_MessageCollector* ctx = QMSL_Budget_Gold();
         _RTL_CRITICAL_SECTION* lockSection = (_RTL_CRITICAL_SECTION*)((byte*)ctx + 4);
         CQMSL_Async_Message* message = (CQMSL_Async_Message*)@new((uint)sizeof(CQMSL_Async_Message));
-        lqc(GetMessageText(message), packetSize);
-        memmove(lgo(GetMessageText(message)), data, packetSize);
+        ResizeText(GetMessageText(message), packetSize);
+        memmove(TextCStr(GetMessageText(message)), data, packetSize);
         *(long*)((byte*)message + 64) = time(null);
         EnterCriticalSection(lockSection);
         try
@@ -230,9 +230,9 @@ internal unsafe partial class Module
             *(int*)NextNode(last) = (int)node;
             *(int*)PrevNode(head) = (int)node;
             *(int*)((byte*)list + 8) += 1;
-            MessageHeader* fileName = (MessageHeader*)((byte*)ctx + 72);
-            if (lfk(fileName) != 0u)
-                File.AppendAllText(Encoding.UTF8.GetString((byte*)lgo(fileName), (int)lfk(fileName)),
+            std.@string* fileName = (std.@string*)((byte*)ctx + 72);
+            if (TextLength(fileName) != 0u)
+                File.AppendAllText(Encoding.UTF8.GetString((byte*)TextCStr(fileName), (int)TextLength(fileName)),
                     Encoding.ASCII.GetString(data, packetSize) + Environment.NewLine);
         }
         finally

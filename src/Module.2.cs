@@ -14,7 +14,7 @@ internal partial class Module
   {
   }
 
-  public static unsafe std.na* CastNaPointer(std.na* allocator, std.my* other)
+  public static unsafe StackElementPointerAllocator* CastStackElementPointerAllocator(StackElementPointerAllocator* allocator, StackElementAllocator* other)
   {
     return allocator;
   }
@@ -30,22 +30,22 @@ internal partial class Module
   /// </summary>
   public static unsafe XmlNvMember* AssignXmlNvMember(XmlNvMember* target, XmlNvMember* source)
   {
-    lpe((std.bk*)target, (std.bk*)source);
-    lpe((std.bk*)((byte*)target + 28), (std.bk*)((byte*)source + 28));
-    lpe((std.bk*)((byte*)target + 56), (std.bk*)((byte*)source + 56));
+    AssignText((std.wstring*)target, (std.wstring*)source);
+    AssignText((std.wstring*)((byte*)target + 28), (std.wstring*)((byte*)source + 28));
+    AssignText((std.wstring*)((byte*)target + 56), (std.wstring*)((byte*)source + 56));
     return target;
   }
 
-  public static unsafe XmlNvMember* UninitializedCopyMembers(std.mo.const_iterator first, std.mo.const_iterator last, XmlNvMember* destination, std.mt* allocator)
+  public static unsafe XmlNvMember* UninitializedCopyMembers(XmlNvMemberVector.const_iterator first, XmlNvMemberVector.const_iterator last, XmlNvMember* destination, XmlNvMemberAllocator* allocator)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return hwh(first, last, destination, allocator, tag);
+    return UninitializedCopyMembersCore(first, last, destination, allocator, tag);
   }
 
-  public static unsafe XmlAttribute* UninitializedCopyNvs(std.mp.const_iterator first, std.mp.const_iterator last, XmlAttribute* destination, std.mu* allocator)
+  public static unsafe XmlAttribute* UninitializedCopyNvs(XmlNvVector.const_iterator first, XmlNvVector.const_iterator last, XmlAttribute* destination, XmlNvAllocator* allocator)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return hwj(first, last, destination, allocator, tag);
+    return UninitializedCopyNvsCore(first, last, destination, allocator, tag);
   }
 
   public static unsafe std._Nonscalar_ptr_iterator_tag MemberPointerIteratorTag(XmlNvMember** first, XmlNvMember** last)
@@ -61,23 +61,23 @@ internal partial class Module
   /// <summary>
   /// Steps in 84-byte members; an empty range destroys nothing.
   /// </summary>
-  public static unsafe void DestroyXmlNvMembers(XmlNvMember* first, XmlNvMember* last, std.mt* allocator, std._Nonscalar_ptr_iterator_tag tag)
+  public static unsafe void DestroyXmlNvMembers(XmlNvMember* first, XmlNvMember* last, XmlNvMemberAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
   {
     if (first != last)
     {
       do
       {
-        hqx(first);
+        DestructXmlNvMember(first);
         first = (XmlNvMember*)((byte*)first + 84);
       }
       while (first != last);
     }
   }
 
-  public static unsafe XmlNvMember* CopyXmlNvMembers(XmlNvMember* first, XmlNvMember* last, XmlNvMember* destination, std.mt* allocator)
+  public static unsafe XmlNvMember* CopyXmlNvMembers(XmlNvMember* first, XmlNvMember* last, XmlNvMember* destination, XmlNvMemberAllocator* allocator)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return hwk(first, last, destination, allocator, tag);
+    return UninitializedCopyXmlNvMembers(first, last, destination, allocator, tag);
   }
 
   /// <summary>
@@ -93,9 +93,9 @@ internal partial class Module
       {
         last = (XmlNvMember*)((byte*)last - 84);
         destination = (XmlNvMember*)((byte*)destination - 84);
-        lpe((std.bk*)destination, (std.bk*)last);
-        lpe((std.bk*)((byte*)destination + 28), (std.bk*)((byte*)last + 28));
-        lpe((std.bk*)((byte*)destination + 56), (std.bk*)((byte*)last + 56));
+        AssignText((std.wstring*)destination, (std.wstring*)last);
+        AssignText((std.wstring*)((byte*)destination + 28), (std.wstring*)((byte*)last + 28));
+        AssignText((std.wstring*)((byte*)destination + 56), (std.wstring*)((byte*)last + 56));
       }
       while (last != first);
     }
@@ -105,13 +105,13 @@ internal partial class Module
   /// <summary>
   /// Steps in 100-byte attributes; an empty range destroys nothing.
   /// </summary>
-  public static unsafe void DestroyXmlNvs(XmlAttribute* first, XmlAttribute* last, std.mu* allocator, std._Nonscalar_ptr_iterator_tag tag)
+  public static unsafe void DestroyXmlNvs(XmlAttribute* first, XmlAttribute* last, XmlNvAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
   {
     if (first != last)
     {
       do
       {
-        hqy(first);
+        DestructXmlNv(first);
         first = (XmlAttribute*)((byte*)first + 100);
       }
       while (first != last);
@@ -123,7 +123,7 @@ internal partial class Module
     return default(std._Scalar_ptr_iterator_tag);
   }
 
-  public static unsafe StackElement** MoveStackElements(StackElement** first, StackElement** last, StackElement** destination, std.na* allocator, std._Scalar_ptr_iterator_tag tag)
+  public static unsafe StackElement** MoveStackElements(StackElement** first, StackElement** last, StackElement** destination, StackElementPointerAllocator* allocator, std._Scalar_ptr_iterator_tag tag)
   {
     // The byte count is rounded down to whole 4-byte pointers. memmove allows overlap. The result
     // points just past the last pointer written.
@@ -134,7 +134,7 @@ internal partial class Module
   /// <summary>
   /// Copies the 4-byte pointer value count times; a count of 0 writes nothing.
   /// </summary>
-  public static unsafe void FillStackElements(StackElement** first, uint count, StackElement** value, std.na* allocator, std._Scalar_ptr_iterator_tag tag)
+  public static unsafe void FillStackElements(StackElement** first, uint count, StackElement** value, StackElementPointerAllocator* allocator, std._Scalar_ptr_iterator_tag tag)
   {
     uint remaining;
     StackElement** cursor = first;
@@ -154,36 +154,36 @@ internal partial class Module
   /// <summary>
   /// Raw pointers need no destruction, so nothing is done.
   /// </summary>
-  public static unsafe void DestroyStackElements(StackElement** first, StackElement** last, std.na* allocator, std._Scalar_ptr_iterator_tag tag)
+  public static unsafe void DestroyStackElements(StackElement** first, StackElement** last, StackElementPointerAllocator* allocator, std._Scalar_ptr_iterator_tag tag)
   {
   }
 
-  public static unsafe void ConstructXmlNvMember(std.mt* allocator, XmlNvMember* target, XmlNvMember* value)
+  public static unsafe void ConstructXmlNvMember(XmlNvMemberAllocator* allocator, XmlNvMember* target, XmlNvMember* value)
   {
     ConstructXmlNvMemberGuarded(target, value);
   }
 
-  public static unsafe void DestroyXmlNvMemberAt(std.mt* allocator, XmlNvMember* target)
+  public static unsafe void DestroyXmlNvMemberAt(XmlNvMemberAllocator* allocator, XmlNvMember* target)
   {
-    hqx(target);
+    DestructXmlNvMember(target);
   }
 
-  public static unsafe void ConstructXmlNv(std.mu* allocator, XmlAttribute* target, XmlAttribute* value)
+  public static unsafe void ConstructXmlNv(XmlNvAllocator* allocator, XmlAttribute* target, XmlAttribute* value)
   {
     ConstructXmlNvGuarded(target, value);
   }
 
-  public static unsafe void DestroyXmlNvAt(std.mu* allocator, XmlAttribute* target)
+  public static unsafe void DestroyXmlNvAt(XmlNvAllocator* allocator, XmlAttribute* target)
   {
-    hqy(target);
+    DestructXmlNv(target);
   }
 
-  public static unsafe std._Nonscalar_ptr_iterator_tag MemberIteratorTag(std.mo.const_iterator* iterator, XmlNvMember** destination)
+  public static unsafe std._Nonscalar_ptr_iterator_tag MemberIteratorTag(XmlNvMemberVector.const_iterator* iterator, XmlNvMember** destination)
   {
     return default(std._Nonscalar_ptr_iterator_tag);
   }
 
-  public static unsafe std._Nonscalar_ptr_iterator_tag NvIteratorTag(std.mp.const_iterator* iterator, XmlAttribute** destination)
+  public static unsafe std._Nonscalar_ptr_iterator_tag NvIteratorTag(XmlNvVector.const_iterator* iterator, XmlAttribute** destination)
   {
     return default(std._Nonscalar_ptr_iterator_tag);
   }
@@ -204,7 +204,7 @@ internal partial class Module
   }
 
   /// <summary>
-  /// A null target constructs nothing and counts as success. If hqw throws, the matching placement
+  /// A null target constructs nothing and counts as success. If CopyConstructXmlNvMember throws, the matching placement
   /// delete runs before the exception continues.
   /// </summary>
   public static unsafe void ConstructXmlNvMemberGuarded(XmlNvMember* target, XmlNvMember* value)
@@ -215,7 +215,7 @@ internal partial class Module
     {
       if (target != null)
       {
-        hqw(target, value);
+        CopyConstructXmlNvMember(target, value);
       }
       constructed = true;
     }
@@ -230,7 +230,7 @@ internal partial class Module
 
   public static unsafe void DestroyXmlNvMember(XmlNvMember* target)
   {
-    hqx(target);
+    DestructXmlNvMember(target);
   }
 
   public static unsafe void ConstructXmlNvGuarded(XmlAttribute* target, XmlAttribute* value)
@@ -241,7 +241,7 @@ internal partial class Module
     {
       if (target != null)
       {
-        hre(target, value);
+        CopyConstructXmlNv(target, value);
       }
       constructed = true;
     }
@@ -256,7 +256,7 @@ internal partial class Module
 
   public static unsafe void DestroyXmlNv(XmlAttribute* target)
   {
-    hqy(target);
+    DestructXmlNv(target);
   }
 
   /// <summary>
@@ -264,7 +264,7 @@ internal partial class Module
   /// </summary>
   public static unsafe void* DeleteXmlNv(XmlAttribute* target, uint flags)
   {
-    hqy(target);
+    DestructXmlNv(target);
     if ((flags & 1u) != 0u)
     {
       delete((void*)target);
@@ -283,7 +283,7 @@ internal partial class Module
     if (first != 0u)
     {
       std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-      DestroyXmlNvs((XmlAttribute*)first, (XmlAttribute*)*(int*)((byte*)definition + 8), (std.mu*)definition, tag);
+      DestroyXmlNvs((XmlAttribute*)first, (XmlAttribute*)*(int*)((byte*)definition + 8), (XmlNvAllocator*)definition, tag);
       delete((void*)*firstSlot);
     }
     *firstSlot = 0;
@@ -292,8 +292,8 @@ internal partial class Module
   }
 
   /// <summary>
-  /// Stores the number of 28-byte entries at +36, then bumps the shared static counter dvk. Returns
-  /// true once dvk exceeds the count. With 3 entries, true first comes when dvk goes from 3 to 4.
+  /// Stores the number of 28-byte entries at +36, then bumps the shared static counter DefinitionCounter. Returns
+  /// true once DefinitionCounter exceeds the count. With 3 entries, true first comes when DefinitionCounter goes from 3 to 4.
   /// </summary>
   public static unsafe bool AdvanceDefinitionCounter(CXmlNvDefinitionFile* file)
   {
@@ -304,19 +304,19 @@ internal partial class Module
     else
       count = (*(int*)((byte*)file + 28) - (int)first) / 28;
     *(int*)((byte*)file + 36) = count;
-    dvk = dvk + 1;
-    return dvk > *(int*)((byte*)file + 36);
+    DefinitionCounter = DefinitionCounter + 1;
+    return DefinitionCounter > *(int*)((byte*)file + 36);
   }
 
   /// <summary>
   /// Resizes dest to the source length, then narrows each wide character one by one. An empty
   /// source leaves dest empty.
   /// </summary>
-  public static unsafe void wstring2string(MessageHeader* dest, std.bk* src)
+  public static unsafe void wstring2string(std.@string* dest, std.wstring* src)
   {
-    lqc(dest, lga(src));
+    ResizeText(dest, TextLength(src));
     uint index = 0u;
-    if (0u < lga(src))
+    if (0u < TextLength(src))
     {
       do
       {
@@ -324,14 +324,14 @@ internal partial class Module
         // Codes below 256 keep their low byte; 128–255 become negative sbyte values with the same
         // bits. Every other code becomes the same fixed substitute byte, so those characters
         // cannot be restored.
-        if (*lgd(src, index) < 256u)
-          character = *lgd(src, index);
+        if (*TextCharAt(src, index) < 256u)
+          character = *TextCharAt(src, index);
         else
           character = 8224;
-        *ltv(dest, index) = (sbyte)character;
+        *TextCharAt(dest, index) = (sbyte)character;
         index = index + 1u;
       }
-      while (index < lga(src));
+      while (index < TextLength(src));
     }
   }
 
@@ -339,23 +339,23 @@ internal partial class Module
   /// Each byte is cast to byte before widening, so 0x80–0xFF become code units 128–255 rather than
   /// sign-extended values. This undoes wstring2string for every code below 256.
   /// </summary>
-  public static unsafe void string2wstring(std.bk* dest, MessageHeader* src)
+  public static unsafe void string2wstring(std.wstring* dest, std.@string* src)
   {
-    lqd(dest, lfk(src));
+    ResizeText(dest, TextLength(src));
     uint index = 0u;
-    if (0u < lfk(src))
+    if (0u < TextLength(src))
     {
       do
       {
-        sbyte* character = lfn(src, index);
-        *(short*)ltw(dest, index) = (byte)(*character);
+        sbyte* character = TextCharAt(src, index);
+        *(short*)TextCharAt(dest, index) = (byte)(*character);
         index = index + 1u;
       }
-      while (index < lfk(src));
+      while (index < TextLength(src));
     }
   }
 
-  public static unsafe std.mq* InitializeBuffer(std.mq* buffer)
+  public static unsafe WStringVector* InitializeBuffer(WStringVector* buffer)
   {
     *(int*)((byte*)buffer + 4) = 0;
     *(int*)((byte*)buffer + 8) = 0;
@@ -367,13 +367,13 @@ internal partial class Module
   /// Destroys the 28-byte items before freeing the block. The slots are zeroed afterwards so later
   /// size queries return 0.
   /// </summary>
-  public static unsafe void ReleaseBuffer(std.mq* buffer)
+  public static unsafe void ReleaseBuffer(WStringVector* buffer)
   {
     uint first = (uint)*(int*)((byte*)buffer + 4);
     if (first != 0u)
     {
       std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-      DestroyRangeWithAlloc((std.bk*)first, (std.bk*)*(int*)((byte*)buffer + 8), (std.nb*)buffer, tag);
+      DestroyRangeWithAlloc((std.wstring*)first, (std.wstring*)*(int*)((byte*)buffer + 8), (WStringAllocator*)buffer, tag);
       delete((void*)*(int*)((byte*)buffer + 4));
     }
     *(int*)((byte*)buffer + 4) = 0;
@@ -384,7 +384,7 @@ internal partial class Module
   /// <summary>
   /// A null first slot means an empty buffer. Otherwise (last − first) / 28, so 84 bytes give 3.
   /// </summary>
-  public static unsafe uint BufferSize(std.mq* buffer)
+  public static unsafe uint BufferSize(WStringVector* buffer)
   {
     uint first = (uint)*(int*)((byte*)buffer + 4);
     int size;
@@ -395,13 +395,13 @@ internal partial class Module
     return (uint)size;
   }
 
-  public static unsafe void ClearBuffer(std.mq* buffer)
+  public static unsafe void ClearBuffer(WStringVector* buffer)
   {
     uint first = (uint)*(int*)((byte*)buffer + 4);
     if (first != 0u)
     {
       std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-      DestroyRangeWithAlloc((std.bk*)first, (std.bk*)*(int*)((byte*)buffer + 8), (std.nb*)buffer, tag);
+      DestroyRangeWithAlloc((std.wstring*)first, (std.wstring*)*(int*)((byte*)buffer + 8), (WStringAllocator*)buffer, tag);
       delete((void*)*(int*)((byte*)buffer + 4));
     }
     *(int*)((byte*)buffer + 4) = 0;
@@ -412,7 +412,7 @@ internal partial class Module
   /// <summary>
   /// The pointer is zeroed before the check, so it is left null even when E_POINTER is raised.
   /// </summary>
-  public static unsafe ne* InitializeNeWithError(ne* target, int nullValue)
+  public static unsafe _com_ptr_t* InitializeComPtr(_com_ptr_t* target, int nullValue)
   {
     *(int*)target = 0;
     if (nullValue != 0)
@@ -426,7 +426,7 @@ internal partial class Module
   /// <summary>
   /// Same as BufferSize but measured to the end-of-storage slot.
   /// </summary>
-  public static unsafe uint BufferCapacity(std.mq* buffer)
+  public static unsafe uint BufferCapacity(WStringVector* buffer)
   {
     uint first = (uint)*(int*)((byte*)buffer + 4);
     int capacity;
@@ -437,13 +437,13 @@ internal partial class Module
     return (uint)capacity;
   }
 
-  public static unsafe std.mq.iterator* BeginIterator(std.mq* buffer, std.mq.iterator* result)
+  public static unsafe WStringVector.iterator* BeginIterator(WStringVector* buffer, WStringVector.iterator* result)
   {
     *(int*)result = *(int*)((byte*)buffer + 4);
     return result;
   }
 
-  public static unsafe std.mq.iterator* EndIterator(std.mq* buffer, std.mq.iterator* result)
+  public static unsafe WStringVector.iterator* EndIterator(WStringVector* buffer, WStringVector.iterator* result)
   {
     *(int*)result = *(int*)((byte*)buffer + 8);
     return result;
@@ -453,7 +453,7 @@ internal partial class Module
   /// Zeroes all three pointer slots first, so the buffer is a valid empty one even if allocation
   /// throws. A capacity of 0 returns false and allocates nothing.
   /// </summary>
-  public static unsafe bool AllocateBuffer(std.mq* buffer, uint capacity)
+  public static unsafe bool AllocateBuffer(WStringVector* buffer, uint capacity)
   {
     *(int*)((byte*)buffer + 4) = 0;
     *(int*)((byte*)buffer + 8) = 0;
@@ -461,10 +461,10 @@ internal partial class Module
     if (capacity == 0u)
       return false;
     // 153391689 × 28 = 4294967292, the largest byte count of 28-byte items that fits in 32 bits.
-    // Larger requests go to hyb instead of reaching the multiply.
+    // Larger requests go to ThrowWStringVectorTooLong instead of reaching the multiply.
     if (153391689u < capacity)
     {
-      hyb(buffer);
+      ThrowWStringVectorTooLong(buffer);
     }
     uint byteCount = capacity * 28u;
     // first and last both point at the new block, so the buffer is empty. The end slot marks
@@ -476,13 +476,13 @@ internal partial class Module
     return true;
   }
 
-  public static unsafe void FreeBuffer(std.mq* buffer)
+  public static unsafe void FreeBuffer(WStringVector* buffer)
   {
     uint first = (uint)*(int*)((byte*)buffer + 4);
     if (first != 0u)
     {
       std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-      DestroyRangeWithAlloc((std.bk*)first, (std.bk*)*(int*)((byte*)buffer + 8), (std.nb*)buffer, tag);
+      DestroyRangeWithAlloc((std.wstring*)first, (std.wstring*)*(int*)((byte*)buffer + 8), (WStringAllocator*)buffer, tag);
       delete((void*)*(int*)((byte*)buffer + 4));
     }
     *(int*)((byte*)buffer + 4) = 0;
@@ -493,32 +493,32 @@ internal partial class Module
   /// <summary>
   /// Returns the address count × 28 bytes past target, i.e. one past the filled items.
   /// </summary>
-  public static unsafe std.bk* FillBufferRange(std.mq* buffer, std.bk* target, uint count, std.bk* value)
+  public static unsafe std.wstring* FillBufferRange(WStringVector* buffer, std.wstring* target, uint count, std.wstring* value)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    hys(target, count, value, (std.nb*)buffer, tag);
-    return (std.bk*)((byte*)target + count * 28u);
+    UninitializedFillWStrings(target, count, value, (WStringAllocator*)buffer, tag);
+    return (std.wstring*)((byte*)target + count * 28u);
   }
 
-  public static unsafe std.nf* CastNf(std.nf* target, std.nb* allocator)
+  public static unsafe WStringVectorStorage* CastWStringVectorStorage(WStringVectorStorage* target, WStringAllocator* allocator)
   {
     return target;
   }
 
-  public static unsafe std.nb* CastNb(std.nb* allocator)
+  public static unsafe WStringAllocator* CastWStringAllocator(WStringAllocator* allocator)
   {
     return allocator;
   }
 
-  public static unsafe std.bk* DerefIteratorPtr(std.mq.iterator* iterator)
+  public static unsafe std.wstring* DerefIteratorPtr(WStringVector.iterator* iterator)
   {
-    return *(std.bk**)iterator;
+    return *(std.wstring**)iterator;
   }
 
   /// <summary>
   /// Matches the limit checked in AllocateBuffer, where count × 28 still fits in 32 bits.
   /// </summary>
-  public static unsafe uint MaxBufferSize(std.mq* buffer)
+  public static unsafe uint MaxBufferSize(WStringVector* buffer)
   {
     return 153391689u;
   }
@@ -527,13 +527,13 @@ internal partial class Module
   /// Only destroys the items in [first, last); their storage is not freed and the buffer's pointers
   /// are left as they are.
   /// </summary>
-  public static unsafe void AssignBufferRange(std.mq* buffer, std.bk* first, std.bk* last)
+  public static unsafe void AssignBufferRange(WStringVector* buffer, std.wstring* first, std.wstring* last)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    DestroyRangeWithAlloc(first, last, (std.nb*)buffer, tag);
+    DestroyRangeWithAlloc(first, last, (WStringAllocator*)buffer, tag);
   }
 
-  public static unsafe std.nb* CopyNb(std.nb* allocator, std.nb* other)
+  public static unsafe WStringAllocator* CopyWStringAllocator(WStringAllocator* allocator, WStringAllocator* other)
   {
     return allocator;
   }
@@ -541,158 +541,158 @@ internal partial class Module
   /// <summary>
   /// count is not used; the whole block is freed.
   /// </summary>
-  public static unsafe void DeallocateBlock(std.nb* allocator, std.bk* block, uint count)
+  public static unsafe void DeallocateBlock(WStringAllocator* allocator, std.wstring* block, uint count)
   {
     delete((void*)block);
   }
 
-  public static unsafe std.bk* AllocateBlock(std.nb* allocator, uint count)
+  public static unsafe std.wstring* AllocateBlock(WStringAllocator* allocator, uint count)
   {
-    return (std.bk*)@new(count * 28u);
+    return (std.wstring*)@new(count * 28u);
   }
 
-  public static unsafe std.mq.iterator* SetIteratorPtr(std.mq.iterator* iterator, std.bk* target)
+  public static unsafe WStringVector.iterator* SetIteratorPtr(WStringVector.iterator* iterator, std.wstring* target)
   {
-    *(std.bk**)iterator = target;
+    *(std.wstring**)iterator = target;
     return iterator;
   }
 
   /// <summary>
   /// offset counts items, so an offset of 2 moves the pointer 56 bytes.
   /// </summary>
-  public static unsafe std.mq.iterator* OffsetIterator2(std.mq.iterator* iterator, int offset)
+  public static unsafe WStringVector.iterator* OffsetWStringIterator(WStringVector.iterator* iterator, int offset)
   {
     *(int*)iterator = *(int*)iterator + offset * 28;
     return iterator;
   }
 
-  public static unsafe std.bk* IteratorPtrValue(std.mq.const_iterator* iterator)
+  public static unsafe std.wstring* IteratorPtrValue(WStringVector.const_iterator* iterator)
   {
-    return *(std.bk**)iterator;
+    return *(std.wstring**)iterator;
   }
 
-  public static unsafe uint MaxBlockCount(std.nb* allocator)
+  public static unsafe uint MaxBlockCount(WStringAllocator* allocator)
   {
     return 153391689u;
   }
 
-  public static unsafe std.mq.const_iterator* SetConstIteratorPtr(std.mq.const_iterator* iterator, std.bk* target)
+  public static unsafe WStringVector.const_iterator* SetConstIteratorPtr(WStringVector.const_iterator* iterator, std.wstring* target)
   {
-    *(std.bk**)iterator = target;
+    *(std.wstring**)iterator = target;
     return iterator;
   }
 
   /// <summary>
   /// The byte distance divided by 28; 56 bytes apart gives 2.
   /// </summary>
-  public static unsafe int IteratorDistance2(std.mq.const_iterator* iterator, std.mq.const_iterator* other)
+  public static unsafe int WStringIteratorDistance(WStringVector.const_iterator* iterator, WStringVector.const_iterator* other)
   {
     return (*(int*)iterator - *(int*)other) / 28;
   }
 
-  public static unsafe void FillBlock(std.bk* first, uint count, std.bk* value, std.nb* allocator)
+  public static unsafe void FillBlock(std.wstring* first, uint count, std.wstring* value, WStringAllocator* allocator)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    hys(first, count, value, allocator, tag);
+    UninitializedFillWStrings(first, count, value, allocator, tag);
   }
 
-  public static unsafe void DestroyRange(std.bk* first, std.bk* last, std.nb* allocator)
+  public static unsafe void DestroyRange(std.wstring* first, std.wstring* last, WStringAllocator* allocator)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
     DestroyRangeWithAlloc(first, last, allocator, tag);
   }
 
-  public static unsafe std.bk* InsertRangeAt(std.mq* buffer, std.bk* first, std.bk* last, std.bk* target)
+  public static unsafe std.wstring* InsertRangeAt(WStringVector* buffer, std.wstring* first, std.wstring* last, std.wstring* target)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return hyx(first, last, target, (std.nb*)buffer, tag);
+    return UninitializedCopyWStrings(first, last, target, (WStringAllocator*)buffer, tag);
   }
 
-  public static unsafe void FillRangeWithValue(std.bk* first, std.bk* last, std.bk* value)
+  public static unsafe void FillRangeWithValue(std.wstring* first, std.wstring* last, std.wstring* value)
   {
     if (first != last)
     {
       do
       {
-        lpe(first, value);
-        first = (std.bk*)((byte*)first + 28);
+        AssignText(first, value);
+        first = (std.wstring*)((byte*)first + 28);
       }
       while (first != last);
     }
   }
 
-  public static unsafe std.bk* CopyRangeBackward(std.bk* first, std.bk* last, std.bk* destination)
+  public static unsafe std.wstring* CopyRangeBackward(std.wstring* first, std.wstring* last, std.wstring* destination)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
     return CopyRangeBackwardSteps(first, last, destination, tag);
   }
 
-  public static unsafe std.bk* AllocateBlockCount(uint count, std.bk* hint)
+  public static unsafe std.wstring* AllocateBlockCount(uint count, std.wstring* hint)
   {
-    return (std.bk*)@new(count * 28u);
+    return (std.wstring*)@new(count * 28u);
   }
 
-  public static unsafe std._Nonscalar_ptr_iterator_tag BlockIteratorTag(std.bk** first, std.bk** last)
+  public static unsafe std._Nonscalar_ptr_iterator_tag BlockIteratorTag(std.wstring** first, std.wstring** last)
   {
     return default(std._Nonscalar_ptr_iterator_tag);
   }
 
-  public static unsafe void DestroyRangeWithAlloc(std.bk* first, std.bk* last, std.nb* allocator, std._Nonscalar_ptr_iterator_tag tag)
+  public static unsafe void DestroyRangeWithAlloc(std.wstring* first, std.wstring* last, WStringAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
   {
     if (first != last)
     {
       do
       {
-        lek(first);
-        first = (std.bk*)((byte*)first + 28);
+        DestroyText(first);
+        first = (std.wstring*)((byte*)first + 28);
       }
       while (first != last);
     }
   }
 
-  public static unsafe std.bk* MoveRangeWithAlloc(std.bk* first, std.bk* last, std.bk* destination, std.nb* allocator)
+  public static unsafe std.wstring* MoveRangeWithAlloc(std.wstring* first, std.wstring* last, std.wstring* destination, WStringAllocator* allocator)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return hyx(first, last, destination, allocator, tag);
+    return UninitializedCopyWStrings(first, last, destination, allocator, tag);
   }
 
   /// <summary>
   /// Backward 28-byte copy; handles a destination that overlaps later in the same array.
   /// </summary>
-  public static unsafe std.bk* CopyRangeBackwardSteps(std.bk* first, std.bk* last, std.bk* destination, std._Nonscalar_ptr_iterator_tag tag)
+  public static unsafe std.wstring* CopyRangeBackwardSteps(std.wstring* first, std.wstring* last, std.wstring* destination, std._Nonscalar_ptr_iterator_tag tag)
   {
     if (first != last)
     {
       do
       {
-        last = (std.bk*)((byte*)last - 28);
-        destination = (std.bk*)((byte*)destination - 28);
-        lpe(destination, last);
+        last = (std.wstring*)((byte*)last - 28);
+        destination = (std.wstring*)((byte*)destination - 28);
+        AssignText(destination, last);
       }
       while (last != first);
     }
     return destination;
   }
 
-  public static unsafe void ConstructBlock(std.nb* allocator, std.bk* target, std.bk* value)
+  public static unsafe void ConstructBlock(WStringAllocator* allocator, std.wstring* target, std.wstring* value)
   {
     ConstructBlockGuarded(target, value);
   }
 
-  public static unsafe void DestroyBlock(std.nb* allocator, std.bk* target)
+  public static unsafe void DestroyBlock(WStringAllocator* allocator, std.wstring* target)
   {
-    lek(target);
+    DestroyText(target);
   }
 
-  public static unsafe void ConstructBlockGuarded(std.bk* target, std.bk* value)
+  public static unsafe void ConstructBlockGuarded(std.wstring* target, std.wstring* value)
   {
-    std.bk* storage = target;
+    std.wstring* storage = target;
     bool constructed = false;
     try
     {
       if (target != null)
       {
-        lem(target, value);
+        CopyConstructText(target, value);
       }
       constructed = true;
     }
@@ -705,14 +705,14 @@ internal partial class Module
     }
   }
 
-  public static unsafe void DestroyBlockPtr(std.bk* target)
+  public static unsafe void DestroyBlockPtr(std.wstring* target)
   {
-    lek(target);
+    DestroyText(target);
   }
 
-  public static unsafe void* DeleteBlock(std.bk* target, uint flags)
+  public static unsafe void* DeleteBlock(std.wstring* target, uint flags)
   {
-    lek(target);
+    DestroyText(target);
     if ((flags & 1u) != 0u)
     {
       delete((void*)target);
@@ -730,10 +730,10 @@ internal partial class Module
 
   public static unsafe void ReleaseSaxStack(XmlSaxAttributeReader* reader)
   {
-    ija((SAXStack*)((byte*)reader + 24));
+    FreeSaxStack((SAXStack*)((byte*)reader + 24));
   }
 
-  public static unsafe std.mp* InitializeMp(std.mp* list)
+  public static unsafe XmlNvVector* InitializeXmlNvVector(XmlNvVector* list)
   {
     *(int*)((byte*)list + 4) = 0;
     *(int*)((byte*)list + 8) = 0;
@@ -744,7 +744,7 @@ internal partial class Module
   /// <summary>
   /// Divides the distance to the last slot at +8 by 100, so the result counts the attributes in use.
   /// </summary>
-  public static unsafe uint MpCount(std.mp* list)
+  public static unsafe uint XmlNvCount(XmlNvVector* list)
   {
     uint first = (uint)*(int*)((byte*)list + 4);
     int count;
@@ -755,38 +755,38 @@ internal partial class Module
     return (uint)count;
   }
 
-  public static unsafe std.mp.iterator* MpEndIterator(std.mp* list, std.mp.iterator* result)
+  public static unsafe XmlNvVector.iterator* XmlNvVectorEnd(XmlNvVector* list, XmlNvVector.iterator* result)
   {
     *(int*)result = *(int*)((byte*)list + 8);
     return result;
   }
 
-  public static unsafe XmlAttribute* FillMpRange(std.mp* list, XmlAttribute* target, uint count, XmlAttribute* value)
+  public static unsafe XmlAttribute* FillXmlNvVectorRange(XmlNvVector* list, XmlAttribute* target, uint count, XmlAttribute* value)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    iag(target, count, value, (std.mu*)list, tag);
+    UninitializedFillXmlNvs(target, count, value, (XmlNvAllocator*)list, tag);
     // Returns the address count × 100 bytes past target.
     return (XmlAttribute*)((byte*)target + count * 100u);
   }
 
-  public static unsafe std.mu* CastMu(std.mu* allocator)
+  public static unsafe XmlNvAllocator* CastXmlNvAllocator(XmlNvAllocator* allocator)
   {
     return allocator;
   }
 
-  public static unsafe std.mp.iterator* MpBeginIterator(std.mp* list, std.mp.iterator* result)
+  public static unsafe XmlNvVector.iterator* XmlNvVectorBegin(XmlNvVector* list, XmlNvVector.iterator* result)
   {
     *(int*)result = *(int*)((byte*)list + 4);
     return result;
   }
 
-  public static unsafe std.mp.iterator* SetMpIteratorPtr(std.mp.iterator* iterator, XmlAttribute* target)
+  public static unsafe XmlNvVector.iterator* SetXmlNvIteratorPtr(XmlNvVector.iterator* iterator, XmlAttribute* target)
   {
     *(XmlAttribute**)iterator = target;
     return iterator;
   }
 
-  public static unsafe int MpIteratorDistance(std.mp.const_iterator* iterator, std.mp.const_iterator* other)
+  public static unsafe int XmlNvIteratorDistance(XmlNvVector.const_iterator* iterator, XmlNvVector.const_iterator* other)
   {
     return (*(int*)iterator - *(int*)other) / 100;
   }
@@ -794,22 +794,22 @@ internal partial class Module
   /// <summary>
   /// offset counts attributes, so 1 moves the pointer 100 bytes.
   /// </summary>
-  public static unsafe std.mp.iterator* OffsetMpIterator(std.mp.iterator* iterator, int offset)
+  public static unsafe XmlNvVector.iterator* OffsetXmlNvIterator(XmlNvVector.iterator* iterator, int offset)
   {
     *(int*)iterator = *(int*)iterator + offset * 100;
     return iterator;
   }
 
-  public static unsafe void FillMpRangeWithValue(XmlAttribute* first, uint count, XmlAttribute* value, std.mu* allocator)
+  public static unsafe void FillXmlNvRangeWithValue(XmlAttribute* first, uint count, XmlAttribute* value, XmlNvAllocator* allocator)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    iag(first, count, value, allocator, tag);
+    UninitializedFillXmlNvs(first, count, value, allocator, tag);
   }
 
-  public static unsafe XmlAttribute* InsertMpRange(std.mp* list, XmlAttribute* first, XmlAttribute* last, XmlAttribute* target)
+  public static unsafe XmlAttribute* InsertXmlNvRange(XmlNvVector* list, XmlAttribute* first, XmlAttribute* last, XmlAttribute* target)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return iak(first, last, target, (std.mu*)list, tag);
+    return UninitializedCopyXmlNvs(first, last, target, (XmlNvAllocator*)list, tag);
   }
 
   /// <summary>
@@ -825,10 +825,10 @@ internal partial class Module
       XmlAttribute* valueMembers = (XmlAttribute*)((byte*)value + 84);
       do
       {
-        lpe((std.bk*)first, (std.bk*)value);
-        lpe((std.bk*)((byte*)first + 28), (std.bk*)valueSecond);
-        lpe((std.bk*)((byte*)first + 56), (std.bk*)valueThird);
-        AssignMoContents((std.mo*)((byte*)first + 84), (std.mo*)valueMembers);
+        AssignText((std.wstring*)first, (std.wstring*)value);
+        AssignText((std.wstring*)((byte*)first + 28), (std.wstring*)valueSecond);
+        AssignText((std.wstring*)((byte*)first + 56), (std.wstring*)valueThird);
+        AssignXmlNvMemberVector((XmlNvMemberVector*)((byte*)first + 84), (XmlNvMemberVector*)valueMembers);
         first = (XmlAttribute*)((byte*)first + 100);
       }
       while (first != last);
@@ -843,10 +843,10 @@ internal partial class Module
 
   public static unsafe XmlAttribute* AssignXmlNv(XmlAttribute* target, XmlAttribute* source)
   {
-    lpe((std.bk*)target, (std.bk*)source);
-    lpe((std.bk*)((byte*)target + 28), (std.bk*)((byte*)source + 28));
-    lpe((std.bk*)((byte*)target + 56), (std.bk*)((byte*)source + 56));
-    AssignMoContents((std.mo*)((byte*)target + 84), (std.mo*)((byte*)source + 84));
+    AssignText((std.wstring*)target, (std.wstring*)source);
+    AssignText((std.wstring*)((byte*)target + 28), (std.wstring*)((byte*)source + 28));
+    AssignText((std.wstring*)((byte*)target + 56), (std.wstring*)((byte*)source + 56));
+    AssignXmlNvMemberVector((XmlNvMemberVector*)((byte*)target + 84), (XmlNvMemberVector*)((byte*)source + 84));
     return target;
   }
 
@@ -855,7 +855,7 @@ internal partial class Module
   /// Assigning a list to itself changes nothing. Elements are 84 bytes. The pointer slots are +4
   /// (first), +8 (last) and +12 (end of storage).
   /// </summary>
-  public static unsafe std.mo* AssignMoContents(std.mo* target, std.mo* source)
+  public static unsafe XmlNvMemberVector* AssignXmlNvMemberVector(XmlNvMemberVector* target, XmlNvMemberVector* source)
   {
     if (target != source)
     {
@@ -870,7 +870,7 @@ internal partial class Module
       // An empty source frees the target's storage rather than only emptying it.
       if (sourceCount == 0)
       {
-        ClearMo(target);
+        ClearXmlNvMemberVector(target);
       }
       else
       {
@@ -886,7 +886,7 @@ internal partial class Module
         if ((uint)sourceCount <= (uint)targetSize)
         {
           XmlNvMember* newLast = CopyXmlNvMembersSteps((XmlNvMember*)sourceFirst, (XmlNvMember*)sourceLast, (XmlNvMember*)targetFirst, tag);
-          DestroyXmlNvMembers(newLast, (XmlNvMember*)*(int*)((byte*)target + 8), (std.mt*)target, tag);
+          DestroyXmlNvMembers(newLast, (XmlNvMember*)*(int*)((byte*)target + 8), (XmlNvMemberAllocator*)target, tag);
           // The source count is read again and the target's last slot becomes first plus count ×
           // 84. With 3 members that is first + 252.
           uint copiedFirst = (uint)*(int*)((byte*)source + 4);
@@ -907,12 +907,12 @@ internal partial class Module
           // If the target's spare capacity is enough, no reallocation happens.
           if ((uint)sourceCount <= (uint)targetCapacity)
           {
-            // The split point lies hso(target) members into the source. Members before it are
+            // The split point lies XmlNvMemberCount(target) members into the source. Members before it are
             // assigned over existing ones. The rest are copy-constructed in the unused tail
             // starting at the old last.
-            XmlNvMember* middle = (XmlNvMember*)(hso(target) * 84u + sourceFirst);
+            XmlNvMember* middle = (XmlNvMember*)(XmlNvMemberCount(target) * 84u + sourceFirst);
             CopyXmlNvMembersSteps((XmlNvMember*)sourceFirst, middle, (XmlNvMember*)targetFirst, tag);
-            *(int*)((byte*)target + 8) = (int)hwk(middle, (XmlNvMember*)*(int*)((byte*)source + 8), (XmlNvMember*)*(int*)((byte*)target + 8), (std.mt*)target, tag);
+            *(int*)((byte*)target + 8) = (int)UninitializedCopyXmlNvMembers(middle, (XmlNvMember*)*(int*)((byte*)source + 8), (XmlNvMember*)*(int*)((byte*)target + 8), (XmlNvMemberAllocator*)target, tag);
           }
           else
           {
@@ -920,13 +920,13 @@ internal partial class Module
             // requested.
             if (targetFirst != 0u)
             {
-              DestroyXmlNvMembers((XmlNvMember*)targetFirst, (XmlNvMember*)*(int*)((byte*)target + 8), (std.mt*)target, tag);
+              DestroyXmlNvMembers((XmlNvMember*)targetFirst, (XmlNvMember*)*(int*)((byte*)target + 8), (XmlNvMemberAllocator*)target, tag);
               delete((void*)*(int*)((byte*)target + 4));
             }
-            // Members are copied only when hsq reports success.
-            if (hsq(target, hso(source)))
+            // Members are copied only when AllocateXmlNvMembers reports success.
+            if (AllocateXmlNvMembers(target, XmlNvMemberCount(source)))
             {
-              *(int*)((byte*)target + 8) = (int)hwk((XmlNvMember*)*(int*)((byte*)source + 4), (XmlNvMember*)*(int*)((byte*)source + 8), (XmlNvMember*)*(int*)((byte*)target + 4), (std.mt*)target, tag);
+              *(int*)((byte*)target + 8) = (int)UninitializedCopyXmlNvMembers((XmlNvMember*)*(int*)((byte*)source + 4), (XmlNvMember*)*(int*)((byte*)source + 8), (XmlNvMember*)*(int*)((byte*)target + 4), (XmlNvMemberAllocator*)target, tag);
             }
           }
         }
@@ -935,13 +935,13 @@ internal partial class Module
     return target;
   }
 
-  public static unsafe void ClearMo(std.mo* members)
+  public static unsafe void ClearXmlNvMemberVector(XmlNvMemberVector* members)
   {
     uint first = (uint)*(int*)((byte*)members + 4);
     if (first != 0u)
     {
       std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-      DestroyXmlNvMembers((XmlNvMember*)first, (XmlNvMember*)*(int*)((byte*)members + 8), (std.mt*)members, tag);
+      DestroyXmlNvMembers((XmlNvMember*)first, (XmlNvMember*)*(int*)((byte*)members + 8), (XmlNvMemberAllocator*)members, tag);
       delete((void*)*(int*)((byte*)members + 4));
     }
     *(int*)((byte*)members + 4) = 0;
@@ -949,10 +949,10 @@ internal partial class Module
     *(int*)((byte*)members + 12) = 0;
   }
 
-  public static unsafe XmlAttribute* CopyXmlNvsUninitialized(XmlAttribute* first, XmlAttribute* last, XmlAttribute* destination, std.mu* allocator)
+  public static unsafe XmlAttribute* CopyXmlNvsUninitialized(XmlAttribute* first, XmlAttribute* last, XmlAttribute* destination, XmlNvAllocator* allocator)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return iak(first, last, destination, allocator, tag);
+    return UninitializedCopyXmlNvs(first, last, destination, allocator, tag);
   }
 
   /// <summary>
@@ -966,10 +966,10 @@ internal partial class Module
       {
         last = (XmlAttribute*)((byte*)last - 100);
         destination = (XmlAttribute*)((byte*)destination - 100);
-        lpe((std.bk*)destination, (std.bk*)last);
-        lpe((std.bk*)((byte*)destination + 28), (std.bk*)((byte*)last + 28));
-        lpe((std.bk*)((byte*)destination + 56), (std.bk*)((byte*)last + 56));
-        AssignMoContents((std.mo*)((byte*)destination + 84), (std.mo*)((byte*)last + 84));
+        AssignText((std.wstring*)destination, (std.wstring*)last);
+        AssignText((std.wstring*)((byte*)destination + 28), (std.wstring*)((byte*)last + 28));
+        AssignText((std.wstring*)((byte*)destination + 56), (std.wstring*)((byte*)last + 56));
+        AssignXmlNvMemberVector((XmlNvMemberVector*)((byte*)destination + 84), (XmlNvMemberVector*)((byte*)last + 84));
       }
       while (last != first);
     }
@@ -992,9 +992,9 @@ internal partial class Module
     {
       do
       {
-        lpe((std.bk*)destination, (std.bk*)first);
-        lpe((std.bk*)((byte*)destination + 28), (std.bk*)((byte*)first + 28));
-        lpe((std.bk*)((byte*)destination + 56), (std.bk*)((byte*)first + 56));
+        AssignText((std.wstring*)destination, (std.wstring*)first);
+        AssignText((std.wstring*)((byte*)destination + 28), (std.wstring*)((byte*)first + 28));
+        AssignText((std.wstring*)((byte*)destination + 56), (std.wstring*)((byte*)first + 56));
         destination = (XmlNvMember*)((byte*)destination + 84);
         first = (XmlNvMember*)((byte*)first + 84);
       }
@@ -1041,7 +1041,7 @@ internal partial class Module
 
   public static unsafe std.ios_base* SetStreamBufferLimits(std.ios_base* iosBase)
   {
-    lqo(iosBase, 2048, 3584);
+    SetIosFlags(iosBase, 2048, 3584);
     return iosBase;
   }
 
@@ -1059,21 +1059,21 @@ internal partial class Module
       if (allocated != 0)
         return bstr;
       // E_OUTOFMEMORY
-      evm(-2147024882);
+      AtlThrow(-2147024882);
     }
     ushort* converted = A2WBSTR(text, size);
     *(ushort**)bstr = converted;
     if (converted == null && size != 0)
     {
       // E_OUTOFMEMORY
-      evm(-2147024882);
+      AtlThrow(-2147024882);
     }
     return bstr;
   }
 
-  public static unsafe std.nj* InitializeSourceStackItem(XmlSourceStack* stack, std.nj* item)
+  public static unsafe SourceStackItem* InitializeSourceStackItem(XmlSourceStack* stack, SourceStackItem* item)
   {
-    ibn(item, (std.nj*)((byte*)stack + 44));
+    CopySourceStackItem(item, (SourceStackItem*)((byte*)stack + 44));
     return item;
   }
 
@@ -1084,7 +1084,7 @@ internal partial class Module
 
   /// <summary>
   /// The index at +132 runs from 0 up to the entry count inclusive. The step after that resets it
-  /// to -1, passes the 28-byte entry list at +284 to her, and returns true.
+  /// to -1, passes the 28-byte entry list at +284 to ClearSourceEntries, and returns true.
   /// </summary>
   public static unsafe bool AdvanceSourceIndex(CXmlSourceFile* file)
   {
@@ -1101,7 +1101,7 @@ internal partial class Module
     if (*(int*)((byte*)file + 132) <= (int)count)
       return false;
     *(int*)((byte*)file + 132) = -1;
-    her((std.hq*)entries);
+    ClearSourceEntries((SourceEntryVector*)entries);
     return true;
   }
 
@@ -1110,9 +1110,9 @@ internal partial class Module
     return *(int*)((byte*)file + 132);
   }
 
-  public static unsafe MessageHeader* InitializeSourceString(CXmlSourceFile* file, MessageHeader* result)
+  public static unsafe std.@string* InitializeSourceString(CXmlSourceFile* file, std.@string* result)
   {
-    lej(result, (MessageHeader*)((byte*)file + 172));
+    CopyConstructText(result, (std.@string*)((byte*)file + 172));
     return result;
   }
 }

@@ -24,8 +24,8 @@ internal unsafe partial class Module
     [SpecialName]
     public static CQMSL_Async_Listener* CopyAssignListener(CQMSL_Async_Listener* e, CQMSL_Async_Listener* rhs)
     {
-        kaj(e);
-        kai(e, rhs);
+        DestructListener(e);
+        CopyConstructListener(e, rhs);
         return e;
     }
 
@@ -131,7 +131,7 @@ internal unsafe partial class Module
 
     public static ListenerMap.iterator* IteratorIncrement(ListenerMap.iterator* e)
     {
-        kep((ListenerMap.const_iterator*)e);
+        ListenerTreeIncrement((ListenerMap.const_iterator*)e);
         return e;
     }
 
@@ -164,7 +164,7 @@ internal unsafe partial class Module
 
     public static DispatcherMap.iterator* DispatcherIteratorIncrement(DispatcherMap.iterator* e)
     {
-        kdf((DispatcherMap.const_iterator*)e);
+        DispatcherTreeIncrement((DispatcherMap.const_iterator*)e);
         return e;
     }
 
@@ -182,7 +182,7 @@ internal unsafe partial class Module
 
     public static DispatcherMap.const_iterator* DispatcherConstIteratorIncrement(DispatcherMap.const_iterator* e)
     {
-        kdf(e);
+        DispatcherTreeIncrement(e);
         return e;
     }
 
@@ -328,7 +328,7 @@ internal unsafe partial class Module
 
     public static ListenerMap.iterator* ListenerMapIteratorIncrement(ListenerMap.iterator* e)
     {
-        kfl((ListenerMap.const_iterator*)e);
+        ListenerTreeIncrement((ListenerMap.const_iterator*)e);
         return e;
     }
 
@@ -339,7 +339,7 @@ internal unsafe partial class Module
 
     public static ListenerMap.const_iterator* ListenerMapConstIteratorIncrement(ListenerMap.const_iterator* e)
     {
-        kep(e);
+        ListenerTreeIncrement(e);
         return e;
     }
 
@@ -369,7 +369,7 @@ internal unsafe partial class Module
 
     public static DispatcherMap.iterator* DispatcherIteratorAdvance(DispatcherMap.iterator* e)
     {
-        kfm((DispatcherMap.const_iterator*)e);
+        DispatcherTreeIncrement((DispatcherMap.const_iterator*)e);
         return e;
     }
 
@@ -419,13 +419,13 @@ internal unsafe partial class Module
 
     public static DispatcherMap.iterator* DispatcherMapLowerBound(DispatcherMap* e, DispatcherMap.iterator* h, CQMSL_Async_Listener.DispatcherWithHandle* _Keyval)
     {
-        *(DispatcherTree._Node**)h = keu(e, _Keyval);
+        *(DispatcherTree._Node**)h = DispatcherTreeLowerBound(e, _Keyval);
         return h;
     }
 
     public static DispatcherMap.iterator* DispatcherMapUpperBound(DispatcherMap* e, DispatcherMap.iterator* h, CQMSL_Async_Listener.DispatcherWithHandle* _Keyval)
     {
-        *(DispatcherTree._Node**)h = kew(e, _Keyval);
+        *(DispatcherTree._Node**)h = DispatcherTreeUpperBound(e, _Keyval);
         return h;
     }
 
@@ -481,13 +481,13 @@ internal unsafe partial class Module
 
     public static ListenerMap.iterator* ListenerMapLowerBound(ListenerMap* e, ListenerMap.iterator* h, CQMSL_Async_Listener** _Keyval)
     {
-        *(ListenerTree._Node**)h = kfd(e, _Keyval);
+        *(ListenerTree._Node**)h = ListenerTreeLowerBound(e, _Keyval);
         return h;
     }
 
     public static ListenerMap.iterator* ListenerMapUpperBound(ListenerMap* e, ListenerMap.iterator* h, CQMSL_Async_Listener** _Keyval)
     {
-        *(ListenerTree._Node**)h = kfg(e, _Keyval);
+        *(ListenerTree._Node**)h = ListenerTreeUpperBound(e, _Keyval);
         return h;
     }
 
@@ -527,13 +527,13 @@ internal unsafe partial class Module
 
     public static ListenerMap.const_iterator* ListenerConstIteratorAdvance(ListenerMap.const_iterator* e)
     {
-        kfl(e);
+        ListenerTreeIncrement(e);
         return e;
     }
 
     public static DispatcherMap.const_iterator* DispatcherConstIteratorNext(DispatcherMap.const_iterator* e)
     {
-        kfm(e);
+        DispatcherTreeIncrement(e);
         return e;
     }
 
@@ -707,13 +707,13 @@ internal unsafe partial class Module
     public static void DispatcherIteratorDistance(DispatcherMap.iterator _First, DispatcherMap.iterator _Last, uint* _Off)
     {
         std.bidirectional_iterator_tag tag = new std.bidirectional_iterator_tag();
-        kgk(_First, _Last, _Off, tag);
+        DispatcherIteratorDistanceCore(_First, _Last, _Off, tag);
     }
 
     public static void ListenerIteratorDistance(ListenerMap.iterator _First, ListenerMap.iterator _Last, uint* _Off)
     {
         std.bidirectional_iterator_tag tag = new std.bidirectional_iterator_tag();
-        kgm(_First, _Last, _Off, tag);
+        ListenerIteratorDistanceCore(_First, _Last, _Off, tag);
     }
 
     public static void DispatcherNodePtrCleanup(DispatcherTree._Node** _Ptr)
@@ -809,7 +809,7 @@ internal unsafe partial class Module
     {
         _RTL_CRITICAL_SECTION* lockSection = (_RTL_CRITICAL_SECTION*)((byte*)e + 4);
         EnterCriticalSection(lockSection);
-        grz((LogPacketList*)((byte*)e + 60));
+        ClearLogPacketList((LogPacketList*)((byte*)e + 60));
         LeaveCriticalSection(lockSection);
     }
 
@@ -877,7 +877,7 @@ internal unsafe partial class Module
         if (first != null)
         {
             std._Nonscalar_ptr_iterator_tag tag = new std._Nonscalar_ptr_iterator_tag();
-            kiq(first, *(CQMSL_Async_LogPacket**)((byte*)e + 8), (PacketAllocator*)e, tag);
+            DestroyPacketsCore(first, *(CQMSL_Async_LogPacket**)((byte*)e + 8), (PacketAllocator*)e, tag);
             delete(*(CQMSL_Async_LogPacket**)((byte*)e + 4));
         }
         *(int*)((byte*)e + 4) = 0;
@@ -901,7 +901,7 @@ internal unsafe partial class Module
         return *(byte**)e != *(byte**)_Right;
     }
 
-    public static CQMSL_Async_LogPacket* LogPacketNodeValue(std.jt._Node* _Pnode)
+    public static CQMSL_Async_LogPacket* LogPacketNodeValue(std.LogPacketListTypes._Node* _Pnode)
     {
         return (CQMSL_Async_LogPacket*)((byte*)_Pnode + 8);
     }
@@ -983,7 +983,7 @@ internal unsafe partial class Module
     public static void LogPacketVectorAssign(PacketVector* e, CQMSL_Async_LogPacket* _First, CQMSL_Async_LogPacket* _Last)
     {
         std._Nonscalar_ptr_iterator_tag tag = new std._Nonscalar_ptr_iterator_tag();
-        kiq(_First, _Last, (PacketAllocator*)e, tag);
+        DestroyPacketsCore(_First, _Last, (PacketAllocator*)e, tag);
     }
 
     /// <summary>
@@ -995,7 +995,7 @@ internal unsafe partial class Module
         if (first != null)
         {
             std._Nonscalar_ptr_iterator_tag tag = new std._Nonscalar_ptr_iterator_tag();
-            kiq(first, *(CQMSL_Async_LogPacket**)((byte*)e + 8), (PacketAllocator*)e, tag);
+            DestroyPacketsCore(first, *(CQMSL_Async_LogPacket**)((byte*)e + 8), (PacketAllocator*)e, tag);
             delete(*(CQMSL_Async_LogPacket**)((byte*)e + 4));
         }
         *(int*)((byte*)e + 4) = 0;
@@ -1004,20 +1004,20 @@ internal unsafe partial class Module
     }
 
     /// <summary>
-    /// Hands the _Count elements starting at _Ptr to kix and returns the address just past them.
+    /// Hands the _Count elements starting at _Ptr to UninitializedFillPacketsCore and returns the address just past them.
     /// For a _Count of 3, that is _Ptr plus 24 bytes.
     /// </summary>
     public static CQMSL_Async_LogPacket* LogPacketVectorFillInsert(PacketVector* e, CQMSL_Async_LogPacket* _Ptr, uint _Count, CQMSL_Async_LogPacket* _Val)
     {
         std._Nonscalar_ptr_iterator_tag tag = new std._Nonscalar_ptr_iterator_tag();
-        kix(_Ptr, _Count, _Val, (PacketAllocator*)e, tag);
+        UninitializedFillPacketsCore(_Ptr, _Count, _Val, (PacketAllocator*)e, tag);
         return (CQMSL_Async_LogPacket*)((byte*)_Ptr + _Count * 8);
     }
 
     [SpecialName]
-    public static LogPacketList.const_iterator* LogPacketConstIteratorFromNode(LogPacketList.const_iterator* e, std.jt._Node* _Pnode)
+    public static LogPacketList.const_iterator* LogPacketConstIteratorFromNode(LogPacketList.const_iterator* e, std.LogPacketListTypes._Node* _Pnode)
     {
-        *(std.jt._Node**)e = _Pnode;
+        *(std.LogPacketListTypes._Node**)e = _Pnode;
         return e;
     }
 
@@ -1028,15 +1028,15 @@ internal unsafe partial class Module
         return *(byte**)e == *(byte**)_Right;
     }
 
-    public static std.jt._Node* LogPacketConstIteratorNode(LogPacketList.const_iterator* e)
+    public static std.LogPacketListTypes._Node* LogPacketConstIteratorNode(LogPacketList.const_iterator* e)
     {
-        return *(std.jt._Node**)e;
+        return *(std.LogPacketListTypes._Node**)e;
     }
 
     [SpecialName]
-    public static LogPacketList.iterator* LogPacketIteratorFromNode(LogPacketList.iterator* e, std.jt._Node* _Pnode)
+    public static LogPacketList.iterator* LogPacketIteratorFromNode(LogPacketList.iterator* e, std.LogPacketListTypes._Node* _Pnode)
     {
-        *(std.jt._Node**)e = _Pnode;
+        *(std.LogPacketListTypes._Node**)e = _Pnode;
         return e;
     }
 
@@ -1087,17 +1087,17 @@ internal unsafe partial class Module
     /// The links are stored as given, and the packet is built in place at offset 8 from _Myvalarg.
     /// </summary>
     [SpecialName]
-    public static std.jt._Node* LogPacketNodeConstruct(std.jt._Node* e, std.jt._Node* _Nextarg, std.jt._Node* _Prevarg, CQMSL_Async_LogPacket* _Myvalarg)
+    public static std.LogPacketListTypes._Node* LogPacketNodeConstruct(std.LogPacketListTypes._Node* e, std.LogPacketListTypes._Node* _Nextarg, std.LogPacketListTypes._Node* _Prevarg, CQMSL_Async_LogPacket* _Myvalarg)
     {
-        *(std.jt._Node**)e = _Nextarg;
-        *(std.jt._Node**)((byte*)e + 4) = _Prevarg;
-        gts((CQMSL_Async_LogPacket*)((byte*)e + 8), _Myvalarg);
+        *(std.LogPacketListTypes._Node**)e = _Nextarg;
+        *(std.LogPacketListTypes._Node**)((byte*)e + 4) = _Prevarg;
+        CopyConstructPacket((CQMSL_Async_LogPacket*)((byte*)e + 8), _Myvalarg);
         return e;
     }
 
     public static CQMSL_Async_LogPacket* LogPacketVectorRangeInsert(PacketVector* e, PacketVector.iterator _First, PacketVector.iterator _Last, CQMSL_Async_LogPacket* _Ptr)
     {
-        return kiv(_First, _Last, _Ptr, (PacketAllocator*)e);
+        return UninitializedCopyPackets(_First, _Last, _Ptr, (PacketAllocator*)e);
     }
 
     public static CQMSL_Async_LogPacket* LogPacketAllocateCount(uint _Count, CQMSL_Async_LogPacket* __unnamed001)
@@ -1108,12 +1108,12 @@ internal unsafe partial class Module
     public static void LogPacketRangeDestroy(CQMSL_Async_LogPacket* _First, CQMSL_Async_LogPacket* _Last, PacketAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = new std._Nonscalar_ptr_iterator_tag();
-        kiq(_First, _Last, _Al, tag);
+        DestroyPacketsCore(_First, _Last, _Al, tag);
     }
 
     public static void LogPacketFillRange(CQMSL_Async_LogPacket* _First, uint _Count, CQMSL_Async_LogPacket* _Val, PacketAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = new std._Nonscalar_ptr_iterator_tag();
-        kix(_First, _Count, _Val, _Al, tag);
+        UninitializedFillPacketsCore(_First, _Count, _Val, _Al, tag);
     }
 }

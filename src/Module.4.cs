@@ -166,14 +166,14 @@ internal partial class Module
         return _Iosbase;
     }
 
-    public static unsafe MessageHeader* GetMessageName(CQMSL_Async_Message* this_)
+    public static unsafe std.@string* GetMessageName(CQMSL_Async_Message* this_)
     {
-        return (MessageHeader*)this_;
+        return (std.@string*)this_;
     }
 
-    public static unsafe MessageHeader* GetMessageText(CQMSL_Async_Message* this_)
+    public static unsafe std.@string* GetMessageText(CQMSL_Async_Message* this_)
     {
-        return (MessageHeader*)((byte*)this_ + 28);
+        return (std.@string*)((byte*)this_ + 28);
     }
 
     public static unsafe ushort GetMessageType(CQMSL_Async_Message* this_)
@@ -512,8 +512,8 @@ internal partial class Module
     /// </summary>
     public static unsafe CQMSL_Async_Message* AssignMessage(CQMSL_Async_Message* this_, CQMSL_Async_Message* _Right)
     {
-        AssignText((MessageHeader*)this_, (MessageHeader*)_Right);
-        AssignText((MessageHeader*)((byte*)this_ + 28), (MessageHeader*)((byte*)_Right + 28));
+        AssignText((std.@string*)this_, (std.@string*)_Right);
+        AssignText((std.@string*)((byte*)this_ + 28), (std.@string*)((byte*)_Right + 28));
         *(ushort*)((byte*)this_ + 56) = *(ushort*)((byte*)_Right + 56);
         *(long*)((byte*)this_ + 64) = *(long*)((byte*)_Right + 64);
         *(ushort*)((byte*)this_ + 72) = *(ushort*)((byte*)_Right + 72);
@@ -759,8 +759,8 @@ internal partial class Module
             byte* idSource = (byte*)_Val + 76;
             do
             {
-                AssignText((MessageHeader*)_First, (MessageHeader*)_Val);
-                AssignText((MessageHeader*)((byte*)_First + 28), (MessageHeader*)textSource);
+                AssignText((std.@string*)_First, (std.@string*)_Val);
+                AssignText((std.@string*)((byte*)_First + 28), (std.@string*)textSource);
                 *(ushort*)((byte*)_First + 56) = *(ushort*)typeSource;
                 *(long*)((byte*)_First + 64) = *(long*)timeSource;
                 *(ushort*)((byte*)_First + 72) = *(ushort*)levelSource;

@@ -125,7 +125,7 @@ internal partial class Module
         // null copy without error.
         if (*(int*)src != 0 && num1 == 0)
         {
-            evm(-2147024882);
+            AtlThrow(-2147024882);
         }
         return self;
     }
@@ -264,7 +264,7 @@ internal partial class Module
     public unsafe static bool IsAbSentryOk(std.ab.sentry* self) => *(byte*)((nint)self + 4) != 0;
 
     [SpecialName]
-    public unsafe static ATL.co* ResetStringBuffer(ATL.co* self)
+    public unsafe static ATL.CSimpleArray* ResetStringBuffer(ATL.CSimpleArray* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -272,7 +272,7 @@ internal partial class Module
         return self;
     }
 
-    public unsafe static void FreeStringBuffer(ATL.co* self)
+    public unsafe static void FreeStringBuffer(ATL.CSimpleArray* self)
     {
         int num = *(int*)self;
         // Length and capacity are zeroed whether or not there was storage to free.
@@ -290,9 +290,9 @@ internal partial class Module
         }
     }
 
-    public unsafe static int GetStringLength(ATL.co* self) => ((int*)self)[1];
+    public unsafe static int GetStringLength(ATL.CSimpleArray* self) => ((int*)self)[1];
 
-    public unsafe static void ClearStringBuffer(ATL.co* self)
+    public unsafe static void ClearStringBuffer(ATL.CSimpleArray* self)
     {
         int num = *(int*)self;
         if (num != 0)
@@ -309,7 +309,7 @@ internal partial class Module
         }
     }
 
-    public unsafe static ushort* GetCharAt(ATL.co* self, int nIndex)
+    public unsafe static ushort* GetCharAt(ATL.CSimpleArray* self, int nIndex)
     {
         ushort* num;
         // Index is checked against the length at offset 4 and scaled by 2 for UTF-16 units. Out of
@@ -347,7 +347,7 @@ internal partial class Module
     /// </summary>
     public unsafe static void* OpenComPort(CCmdCtr_HandleManager* self, ushort comPort, uint waitMs)
     {
-        *(int*)((nint)self + 8) = (int)ksr(comPort, waitMs);
+        *(int*)((nint)self + 8) = (int)ConnectPhone(comPort, waitMs);
         *(int*)self = (int)time(null);
         uint handle = (uint)*(int*)((nint)self + 8);
         // The port is recorded only when a handle came back, so a failed open leaves port 0 and
@@ -364,13 +364,13 @@ internal partial class Module
     }
 
     /// <summary>
-    /// Port and handle are cleared before ksz runs; the timestamp is left as it is.
+    /// Port and handle are cleared before DisconnectPhone runs; the timestamp is left as it is.
     /// </summary>
     public unsafe static void CloseComPort(CCmdCtr_HandleManager* self)
     {
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
-        ksz();
+        DisconnectPhone();
     }
 
     public unsafe static void* GetPhoneHandle(CCmdCtr_HandleManager* self, [MarshalAs(UnmanagedType.U1)] bool checkPhoneConnection, int timeInternalSecs)
@@ -386,7 +386,7 @@ internal partial class Module
             // handle is returned, even if it is zero.
             if (comPort != 0U && num > timeInternalSecs)
             {
-                *(int*)((nint)self + 8) = (int)ksr((ushort)comPort, 2000U);
+                *(int*)((nint)self + 8) = (int)ConnectPhone((ushort)comPort, 2000U);
                 *(int*)self = (int)time(null);
             }
         }
@@ -403,10 +403,10 @@ internal partial class Module
         return _P;
     }
 
-    public unsafe static sbyte* GetLogicErrorMessage(std.logic_error* self) => lgo((MessageHeader*)((nint)self + 12));
+    public unsafe static sbyte* GetLogicErrorMessage(std.logic_error* self) => TextCStr((std.@string*)((nint)self + 12));
 
     [SpecialName]
-    public unsafe static std.dz* ResetValueVector(std.dz* self)
+    public unsafe static ValueVector* ResetValueVector(ValueVector* self)
     {
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
@@ -414,7 +414,7 @@ internal partial class Module
         return self;
     }
 
-    public unsafe static void FreeValueVector(std.dz* self)
+    public unsafe static void FreeValueVector(ValueVector* self)
     {
         // Elements are destroyed before their block is freed, and the three pointers are then
         // zeroed so a second call does nothing.
@@ -422,7 +422,7 @@ internal partial class Module
         if (num != 0U)
         {
             std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyValueElements((std.dp*)num, (std.dp*)*(int*)((nint)self + 8), (std.ea*)self, tag);
+            DestroyValueElements((ParamValue*)num, (ParamValue*)*(int*)((nint)self + 8), (ValueAllocator*)self, tag);
             delete((void*)*(int*)((nint)self + 4));
         }
         *(int*)((nint)self + 4) = 0;
@@ -430,13 +430,13 @@ internal partial class Module
         *(int*)((nint)self + 12) = 0;
     }
 
-    public unsafe static std.dz.iterator* GetVectorBegin(std.dz* self, std.dz.iterator* result)
+    public unsafe static ValueVector.iterator* GetVectorBegin(ValueVector* self, ValueVector.iterator* result)
     {
         *(int*)result = *(int*)((nint)self + 4);
         return result;
     }
 
-    public unsafe static uint GetVectorSize(std.dz* self)
+    public unsafe static uint GetVectorSize(ValueVector* self)
     {
         uint num = (uint)*(int*)((nint)self + 4);
         // Elements are 16 bytes, so the byte span is shifted right by 4. A begin of 0x1000 and an
@@ -444,15 +444,15 @@ internal partial class Module
         return (uint)(num == 0U ? 0 : (*(int*)((nint)self + 8) - (int)num >> 4));
     }
 
-    public unsafe static std.dp* GetVectorData(std.dz* self) => (std.dp*)*(int*)((nint)self + 4);
+    public unsafe static ParamValue* GetVectorData(ValueVector* self) => (ParamValue*)*(int*)((nint)self + 4);
 
-    public unsafe static void ClearValueVector(std.dz* self)
+    public unsafe static void ClearValueVector(ValueVector* self)
     {
         uint num = (uint)*(int*)((nint)self + 4);
         if (num != 0U)
         {
             std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyValueElements((std.dp*)num, (std.dp*)*(int*)((nint)self + 8), (std.ea*)self, tag);
+            DestroyValueElements((ParamValue*)num, (ParamValue*)*(int*)((nint)self + 8), (ValueAllocator*)self, tag);
             delete((void*)*(int*)((nint)self + 4));
         }
         *(int*)((nint)self + 4) = 0;
@@ -460,71 +460,71 @@ internal partial class Module
         *(int*)((nint)self + 12) = 0;
     }
 
-    public unsafe static IGenericType* GetGenericTypeHandle(dm* self) => (IGenericType*)*(int*)((nint)self + 4);
+    public unsafe static IGenericType* GetGenericTypeHandle(GenericTypeHandle* self) => (IGenericType*)*(int*)((nint)self + 4);
 
     [return: MarshalAs(UnmanagedType.U1)]
     [SpecialName]
-    public unsafe static bool IsLessDm(dm* self, dm* rhs) => (uint)*(int*)((nint)self + 4) < (uint)*(int*)((nint)rhs + 4);
+    public unsafe static bool IsLessHandle(GenericTypeHandle* self, GenericTypeHandle* rhs) => (uint)*(int*)((nint)self + 4) < (uint)*(int*)((nint)rhs + 4);
 
     [return: MarshalAs(UnmanagedType.U1)]
     [SpecialName]
-    public unsafe static bool IsGreaterDm(dm* self, dm* rhs) => (uint)*(int*)((nint)self + 4) > (uint)*(int*)((nint)rhs + 4);
+    public unsafe static bool IsGreaterHandle(GenericTypeHandle* self, GenericTypeHandle* rhs) => (uint)*(int*)((nint)self + 4) > (uint)*(int*)((nint)rhs + 4);
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public unsafe static bool IsLessOrEqualDm(dm* self, dm* rhs) => (uint)*(int*)((nint)self + 4) <= (uint)*(int*)((nint)rhs + 4);
+    public unsafe static bool IsLessOrEqualHandle(GenericTypeHandle* self, GenericTypeHandle* rhs) => (uint)*(int*)((nint)self + 4) <= (uint)*(int*)((nint)rhs + 4);
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public unsafe static bool IsGreaterOrEqualDm(dm* self, dm* rhs) => (uint)*(int*)((nint)self + 4) >= (uint)*(int*)((nint)rhs + 4);
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    [SpecialName]
-    public unsafe static bool IsNotEqualDm(dm* self, dm* rhs) => *(int*)((nint)self + 4) != *(int*)((nint)rhs + 4);
+    public unsafe static bool IsGreaterOrEqualHandle(GenericTypeHandle* self, GenericTypeHandle* rhs) => (uint)*(int*)((nint)self + 4) >= (uint)*(int*)((nint)rhs + 4);
 
     [return: MarshalAs(UnmanagedType.U1)]
     [SpecialName]
-    public unsafe static bool IsEqualDm(dm* self, dm* rhs) => *(int*)((nint)self + 4) == *(int*)((nint)rhs + 4);
+    public unsafe static bool IsNotEqualHandle(GenericTypeHandle* self, GenericTypeHandle* rhs) => *(int*)((nint)self + 4) != *(int*)((nint)rhs + 4);
 
-    public unsafe static void ReadByteValue(dl* self, void* pVal) => *(byte*)pVal = *(byte*)((nint)self + 4);
+    [return: MarshalAs(UnmanagedType.U1)]
+    [SpecialName]
+    public unsafe static bool IsEqualHandle(GenericTypeHandle* self, GenericTypeHandle* rhs) => *(int*)((nint)self + 4) == *(int*)((nint)rhs + 4);
 
-    public unsafe static void WriteByteValue(dl* self, void* pVal) => *(byte*)((nint)self + 4) = *(byte*)pVal;
+    public unsafe static void ReadByteValue(GenericByte* self, void* pVal) => *(byte*)pVal = *(byte*)((nint)self + 4);
 
-    public unsafe static void ReadSByteValue(dq* self, void* pVal) => *(sbyte*)pVal = *(sbyte*)((nint)self + 4);
+    public unsafe static void WriteByteValue(GenericByte* self, void* pVal) => *(byte*)((nint)self + 4) = *(byte*)pVal;
 
-    public unsafe static void WriteSByteValue(dq* self, void* pVal) => *(sbyte*)((nint)self + 4) = *(sbyte*)pVal;
+    public unsafe static void ReadSByteValue(GenericSByte* self, void* pVal) => *(sbyte*)pVal = *(sbyte*)((nint)self + 4);
 
-    public unsafe static void ReadUShortValue(dr* self, void* pVal) => *(ushort*)pVal = *(ushort*)((nint)self + 4);
+    public unsafe static void WriteSByteValue(GenericSByte* self, void* pVal) => *(sbyte*)((nint)self + 4) = *(sbyte*)pVal;
 
-    public unsafe static void WriteUShortValue(dr* self, void* pVal) => *(ushort*)((nint)self + 4) = *(ushort*)pVal;
+    public unsafe static void ReadUShortValue(GenericUShort* self, void* pVal) => *(ushort*)pVal = *(ushort*)((nint)self + 4);
 
-    public unsafe static void ReadShortValue(ds* self, void* pVal) => *(short*)pVal = *(short*)((nint)self + 4);
+    public unsafe static void WriteUShortValue(GenericUShort* self, void* pVal) => *(ushort*)((nint)self + 4) = *(ushort*)pVal;
 
-    public unsafe static void WriteShortValue(ds* self, void* pVal) => *(short*)((nint)self + 4) = *(short*)pVal;
+    public unsafe static void ReadShortValue(GenericShort* self, void* pVal) => *(short*)pVal = *(short*)((nint)self + 4);
 
-    public unsafe static void ReadIntValue(dt* self, void* pVal) => *(int*)pVal = *(int*)((nint)self + 4);
+    public unsafe static void WriteShortValue(GenericShort* self, void* pVal) => *(short*)((nint)self + 4) = *(short*)pVal;
 
-    public unsafe static void WriteIntValue(dt* self, void* pVal) => *(int*)((nint)self + 4) = *(int*)pVal;
+    public unsafe static void ReadIntValue(GenericInt* self, void* pVal) => *(int*)pVal = *(int*)((nint)self + 4);
 
-    public unsafe static void ReadIntSlotValue(du* self, void* pVal) => *(int*)pVal = *(int*)((nint)self + 4);
+    public unsafe static void WriteIntValue(GenericInt* self, void* pVal) => *(int*)((nint)self + 4) = *(int*)pVal;
 
-    public unsafe static void WriteIntSlotValue(du* self, void* pVal) => *(int*)((nint)self + 4) = *(int*)pVal;
+    public unsafe static void ReadUIntValue(GenericUInt* self, void* pVal) => *(int*)pVal = *(int*)((nint)self + 4);
 
-    public unsafe static void ReadIntCellValue(dv* self, void* pVal) => *(int*)pVal = *(int*)((nint)self + 4);
+    public unsafe static void WriteUIntValue(GenericUInt* self, void* pVal) => *(int*)((nint)self + 4) = *(int*)pVal;
 
-    public unsafe static void WriteIntCellValue(dv* self, void* pVal) => *(int*)((nint)self + 4) = *(int*)pVal;
+    public unsafe static void ReadLongValue(GenericLong* self, void* pVal) => *(int*)pVal = *(int*)((nint)self + 4);
 
-    public unsafe static void ReadIntRecordValue(dw* self, void* pVal) => *(int*)pVal = *(int*)((nint)self + 4);
+    public unsafe static void WriteLongValue(GenericLong* self, void* pVal) => *(int*)((nint)self + 4) = *(int*)pVal;
 
-    public unsafe static void WriteIntRecordValue(dw* self, void* pVal) => *(int*)((nint)self + 4) = *(int*)pVal;
+    public unsafe static void ReadULongValue(GenericULong* self, void* pVal) => *(int*)pVal = *(int*)((nint)self + 4);
 
-    public unsafe static void ReadDoubleValue(dx* self, void* pVal) => *(double*)pVal = *(double*)((nint)self + 8);
+    public unsafe static void WriteULongValue(GenericULong* self, void* pVal) => *(int*)((nint)self + 4) = *(int*)pVal;
 
-    public unsafe static void WriteDoubleValue(dx* self, void* pVal) => *(double*)((nint)self + 8) = *(double*)pVal;
+    public unsafe static void ReadDoubleValue(GenericDouble* self, void* pVal) => *(double*)pVal = *(double*)((nint)self + 8);
 
-    public unsafe static void ReadStringValue(dy* self, void* pVal) => lgq((MessageHeader*)pVal, (MessageHeader*)((nint)self + 4));
+    public unsafe static void WriteDoubleValue(GenericDouble* self, void* pVal) => *(double*)((nint)self + 8) = *(double*)pVal;
 
-    public unsafe static void WriteStringValue(dy* self, void* pVal) => lgq((MessageHeader*)((nint)self + 4), (MessageHeader*)pVal);
+    public unsafe static void ReadStringValue(GenericString* self, void* pVal) => AssignText((std.@string*)pVal, (std.@string*)((nint)self + 4));
 
-    public unsafe static uint GetValueCapacity(std.dz* self)
+    public unsafe static void WriteStringValue(GenericString* self, void* pVal) => AssignText((std.@string*)((nint)self + 4), (std.@string*)pVal);
+
+    public unsafe static uint GetValueCapacity(ValueVector* self)
     {
         uint m_Myptr = (uint)*(int*)((nint)self + 4);
         int num;
@@ -541,14 +541,14 @@ internal partial class Module
         return (uint)num;
     }
 
-    public unsafe static std.dz.iterator* GetVectorEnd(std.dz* self, std.dz.iterator* result)
+    public unsafe static ValueVector.iterator* GetVectorEnd(ValueVector* self, ValueVector.iterator* result)
     {
         *(int*)result = *(int*)((nint)self + 8);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public unsafe static bool ReserveValueVector(std.dz* self, uint _Capacity)
+    public unsafe static bool ReserveValueVector(ValueVector* self, uint _Capacity)
     {
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
@@ -559,7 +559,7 @@ internal partial class Module
         // in 32 bits.
         if (268435455U < _Capacity)
         {
-            fct(self);
+            ThrowValueVectorTooLong(self);
         }
         // For a capacity of 4, 64 bytes are allocated; first and last both point at the block, and
         // end of storage is the block plus 64.
@@ -571,19 +571,19 @@ internal partial class Module
         return true;
     }
 
-    public unsafe static void AssignValueRange(std.dz* self, std.dp* _First, std.dp* _Last)
+    public unsafe static void AssignValueRange(ValueVector* self, ParamValue* _First, ParamValue* _Last)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        DestroyValueElements(_First, _Last, (std.ea*)self, tag);
+        DestroyValueElements(_First, _Last, (ValueAllocator*)self, tag);
     }
 
-    public unsafe static void ReleaseValueVector(std.dz* self)
+    public unsafe static void ReleaseValueVector(ValueVector* self)
     {
         uint num = (uint)*(int*)((nint)self + 4);
         if (num != 0U)
         {
             std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyValueElements((std.dp*)num, (std.dp*)*(int*)((nint)self + 8), (std.ea*)self, tag);
+            DestroyValueElements((ParamValue*)num, (ParamValue*)*(int*)((nint)self + 8), (ValueAllocator*)self, tag);
             delete((void*)*(int*)((nint)self + 4));
         }
         *(int*)((nint)self + 4) = 0;
@@ -591,59 +591,59 @@ internal partial class Module
         *(int*)((nint)self + 12) = 0;
     }
 
-    public unsafe static std.dp* InsertValueFill(
-        std.dz* self,
-        std.dp* _Ptr,
+    public unsafe static ParamValue* InsertValueFill(
+        ValueVector* self,
+        ParamValue* _Ptr,
         uint _Count,
-        std.dp* _Val)
+        ParamValue* _Val)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        fec(_Ptr, _Count, _Val, (std.ea*)self, tag);
+        UninitializedFillValues(_Ptr, _Count, _Val, (ValueAllocator*)self, tag);
         // Returns the position just past the filled elements; a count of 3 lands 48 bytes after
         // _Ptr.
-        return (std.dp*)((int)(_Count * 16U) + (nint)_Ptr);
+        return (ParamValue*)((int)(_Count * 16U) + (nint)_Ptr);
     }
 
     [SpecialName]
-    public unsafe static std.eb* CreateValueAllocator(std.eb* self, std.ea* _Al) => self;
+    public unsafe static ValueVectorStorage* CreateValueAllocator(ValueVectorStorage* self, ValueAllocator* _Al) => self;
 
     [SpecialName]
-    public unsafe static std.ea* GetValueAllocator(std.ea* self) => self;
+    public unsafe static ValueAllocator* GetValueAllocator(ValueAllocator* self) => self;
 
     [SpecialName]
-    public unsafe static std.dz.iterator* SetIteratorPointer(std.dz.iterator* self, std.dp* _Ptr)
+    public unsafe static ValueVector.iterator* SetIteratorPointer(ValueVector.iterator* self, ParamValue* _Ptr)
     {
         *(int*)self = (int)_Ptr;
         return self;
     }
 
-    public unsafe static std.dp* GetIteratorPointer(std.dz.iterator* self) => (std.dp*)*(int*)self;
+    public unsafe static ParamValue* GetIteratorPointer(ValueVector.iterator* self) => (ParamValue*)*(int*)self;
 
-    public unsafe static uint GetMaxVectorSize(std.dz* self) => (uint)268435455;
+    public unsafe static uint GetMaxVectorSize(ValueVector* self) => (uint)268435455;
 
     [SpecialName]
-    public unsafe static std.ea* AssignValueAllocator(std.ea* self, std.ea* other) => self;
+    public unsafe static ValueAllocator* AssignValueAllocator(ValueAllocator* self, ValueAllocator* other) => self;
 
-    public unsafe static void DeallocateValueArray(std.ea* self, std.dp* _Ptr, uint count)
+    public unsafe static void DeallocateValueArray(ValueAllocator* self, ParamValue* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
-    public unsafe static std.dp* AllocateValues(std.ea* self, uint _Count) => (std.dp*)@new(_Count * 16U);
+    public unsafe static ParamValue* AllocateValues(ValueAllocator* self, uint _Count) => (ParamValue*)@new(_Count * 16U);
 
     [SpecialName]
-    public unsafe static std.dz.const_iterator* SetConstIteratorPointer(std.dz.const_iterator* self, std.dp* _Ptr)
+    public unsafe static ValueVector.const_iterator* SetConstIteratorPointer(ValueVector.const_iterator* self, ParamValue* _Ptr)
     {
         *(int*)self = (int)_Ptr;
         return self;
     }
 
-    public unsafe static std.dp* GetConstIteratorPointer(std.dz.const_iterator* self) => (std.dp*)*(int*)self;
+    public unsafe static ParamValue* GetConstIteratorPointer(ValueVector.const_iterator* self) => (ParamValue*)*(int*)self;
 
-    public unsafe static uint GetMaxAllocSize(std.ea* self) => (uint)268435455;
+    public unsafe static uint GetMaxAllocSize(ValueAllocator* self) => (uint)268435455;
 
-    public unsafe static std.dz.iterator* OffsetIterator(
-        std.dz.iterator* self,
+    public unsafe static ValueVector.iterator* OffsetIterator(
+        ValueVector.iterator* self,
         int _Off)
     {
         *(int*)self = *(int*)self + _Off * 16;
@@ -651,77 +651,77 @@ internal partial class Module
     }
 
     public unsafe static int IteratorDistance(
-        std.dz.const_iterator* self,
-        std.dz.const_iterator* _Right)
+        ValueVector.const_iterator* self,
+        ValueVector.const_iterator* _Right)
     {
         // Byte difference divided by 16; the result is negative when self is before _Right.
         return *(int*)self - *(int*)_Right >> 4;
     }
 
-    public unsafe static std.dp* CopyValueRange(
-        std.dp* _First,
-        std.dp* _Last,
-        std.dp* _Dest)
+    public unsafe static ParamValue* CopyValueRange(
+        ParamValue* _First,
+        ParamValue* _Last,
+        ParamValue* _Dest)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return feb(_First, _Last, _Dest, tag);
+        return CopyValuesCore(_First, _Last, _Dest, tag);
     }
 
     public unsafe static void DestroyValueRange(
-        std.dp* _First,
-        std.dp* _Last,
-        std.ea* _Al)
+        ParamValue* _First,
+        ParamValue* _Last,
+        ValueAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         DestroyValueElements(_First, _Last, _Al, tag);
     }
 
     public unsafe static void FillValueRange(
-        std.dp* _First,
+        ParamValue* _First,
         uint _Count,
-        std.dp* _Val,
-        std.ea* _Al)
+        ParamValue* _Val,
+        ValueAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        fec(_First, _Count, _Val, _Al, tag);
+        UninitializedFillValues(_First, _Count, _Val, _Al, tag);
     }
 
-    public unsafe static std.dp* InsertValueRange(
-        std.dz* self,
-        std.dp* _First,
-        std.dp* _Last,
-        std.dp* _Ptr)
+    public unsafe static ParamValue* InsertValueRange(
+        ValueVector* self,
+        ParamValue* _First,
+        ParamValue* _Last,
+        ParamValue* _Ptr)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return feh(_First, _Last, _Ptr, (std.ea*)self, tag);
+        return UninitializedCopyValues(_First, _Last, _Ptr, (ValueAllocator*)self, tag);
     }
 
-    public unsafe static std.dp* MoveValueRange(
-        std.dp* _First,
-        std.dp* _Last,
-        std.dp* _Dest)
+    public unsafe static ParamValue* MoveValueRange(
+        ParamValue* _First,
+        ParamValue* _Last,
+        ParamValue* _Dest)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return fee(_First, _Last, _Dest, tag);
+        return MoveValuesCore(_First, _Last, _Dest, tag);
     }
 
-    public unsafe static std.dp* AllocateValueArray(uint _Count, std.dp* unused) => (std.dp*)@new(_Count * 16U);
+    public unsafe static ParamValue* AllocateValueArray(uint _Count, ParamValue* unused) => (ParamValue*)@new(_Count * 16U);
 
     [SpecialName]
-    public unsafe static std.dp* AssignValuePointer(std.dp* self, std.dp* source)
+    public unsafe static ParamValue* AssignValuePointer(ParamValue* self, ParamValue* source)
     {
-        // fdy copies the dm part; the field at offset 12 is then copied separately.
-        fdy((dm*)self, (dm*)source);
+        // AssignGenericTypeHandle copies the GenericTypeHandle part; the field at offset 12 is then copied separately.
+        AssignGenericTypeHandle((GenericTypeHandle*)self, (GenericTypeHandle*)source);
         *(int*)((nint)self + 12) = *(int*)((nint)source + 12);
         return self;
     }
 
-    public unsafe static std._Nonscalar_ptr_iterator_tag CreateIteratorTag(std.dp** first, std.dp** second) => default(std._Nonscalar_ptr_iterator_tag);
+    public unsafe static std._Nonscalar_ptr_iterator_tag CreateIteratorTag(ParamValue** first, ParamValue** second) => default(std._Nonscalar_ptr_iterator_tag);
 
     public unsafe static void DestroyValueElements(
-        std.dp* _First,
-        std.dp* _Last,
-        std.ea* _Al,
+        ParamValue* _First,
+        ParamValue* _Last,
+        ValueAllocator* _Al,
         std._Nonscalar_ptr_iterator_tag tag)
     {
         // An empty range does nothing. The loop steps 16 bytes at a time and only stops on
@@ -730,54 +730,54 @@ internal partial class Module
             return;
         do
         {
-            ezb(_First);
-            _First = (std.dp*)((nint)_First + 16);
+            DestructValue(_First);
+            _First = (ParamValue*)((nint)_First + 16);
         }
         while (_First != _Last);
     }
 
-    public unsafe static std.dp* MoveValueRangeAlloc(
-        std.dp* _First,
-        std.dp* _Last,
-        std.dp* _Dest,
-        std.ea* _Al)
+    public unsafe static ParamValue* MoveValueRangeAlloc(
+        ParamValue* _First,
+        ParamValue* _Last,
+        ParamValue* _Dest,
+        ValueAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return feh(_First, _Last, _Dest, _Al, tag);
+        return UninitializedCopyValues(_First, _Last, _Dest, _Al, tag);
     }
 
-    public unsafe static void ConstructValueAt(std.ea* self, std.dp* _Ptr, std.dp* _Val)
+    public unsafe static void ConstructValueAt(ValueAllocator* self, ParamValue* _Ptr, ParamValue* _Val)
     {
         // A null destination is skipped and nothing is constructed.
         if (_Ptr == null)
             return;
-        fda(_Ptr, _Val);
+        CopyConstructValue(_Ptr, _Val);
     }
 
-    public unsafe static void DestroyValueAt(std.ea* self, std.dp* _Ptr)
+    public unsafe static void DestroyValueAt(ValueAllocator* self, ParamValue* _Ptr)
     {
-        ezb(_Ptr);
+        DestructValue(_Ptr);
     }
 
-    public unsafe static void ConstructValue(std.dp* _Ptr, std.dp* _Val)
+    public unsafe static void ConstructValue(ParamValue* _Ptr, ParamValue* _Val)
     {
         if (_Ptr == null)
             return;
-        fda(_Ptr, _Val);
+        CopyConstructValue(_Ptr, _Val);
     }
 
-    public unsafe static void DestroyValue(std.dp* _Ptr)
+    public unsafe static void DestroyValue(ParamValue* _Ptr)
     {
-        ezb(_Ptr);
+        DestructValue(_Ptr);
     }
 
     /// <summary>
     /// Bit 0 of flags also frees the storage; without it the value is only destroyed. self is
     /// returned either way.
     /// </summary>
-    public unsafe static void* DeleteValue(std.dp* self, uint flags)
+    public unsafe static void* DeleteValue(ParamValue* self, uint flags)
     {
-        ezb(self);
+        DestructValue(self);
         if ((flags & 1U) != 0U)
             delete((void*)self);
         return (void*)self;
@@ -798,7 +798,7 @@ internal partial class Module
         if (num != 0U)
         {
             std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyValueElements((std.dp*)num, (std.dp*)*(int*)((nint)self + 8), (std.ea*)self, tag);
+            DestroyValueElements((ParamValue*)num, (ParamValue*)*(int*)((nint)self + 8), (ValueAllocator*)self, tag);
             delete((void*)*(int*)plhs);
         }
         *(int*)plhs = 0;
@@ -806,7 +806,7 @@ internal partial class Module
         *(int*)((nint)self + 12) = 0;
     }
 
-    public unsafe static void ReleaseApiFuncPtr(ApiFuncPtrStruct* self) => leh((MessageHeader*)self);
+    public unsafe static void ReleaseApiFuncPtr(ApiFuncPtrStruct* self) => DestroyText((std.@string*)self);
 
     /// <summary>
     /// Offset 8 holds the outgoing parameter list that the Queue methods fill, and offset 262188
@@ -814,8 +814,8 @@ internal partial class Module
     /// </summary>
     public unsafe static byte ResetCommandDispatcher(CCommandDispacher* self)
     {
-        eyy((CCmdParams*)((nint)self + 8));
-        eyy((CCmdParams*)((nint)self + 262188));
+        ResetParams((CCmdParams*)((nint)self + 8));
+        ResetParams((CCmdParams*)((nint)self + 262188));
         return 1;
     }
 
@@ -824,55 +824,55 @@ internal partial class Module
     /// </summary>
     public unsafe static byte QueueSByteArg(CCommandDispacher* self, sbyte param)
     {
-        eyz((CCmdParams*)((nint)self + 8), param);
+        AddParam((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
     public unsafe static byte QueueByteArg(CCommandDispacher* self, byte param)
     {
-        eyz((CCmdParams*)((nint)self + 8), param);
+        AddParam((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
     public unsafe static byte QueueUIntArg(CCommandDispacher* self, uint param)
     {
-        eyz((CCmdParams*)((nint)self + 8), param);
+        AddParam((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
     public unsafe static byte QueueUIntArgAlt(CCommandDispacher* self, uint param)
     {
-        lsv((CCmdParams*)((nint)self + 8), param);
+        AddParamULong((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
     public unsafe static byte QueueUShortArg(CCommandDispacher* self, ushort param)
     {
-        eyz((CCmdParams*)((nint)self + 8), param);
+        AddParam((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
     public unsafe static byte QueueShortArg(CCommandDispacher* self, short param)
     {
-        eyz((CCmdParams*)((nint)self + 8), param);
+        AddParam((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
     public unsafe static byte QueueIntArg(CCommandDispacher* self, int param)
     {
-        eyz((CCmdParams*)((nint)self + 8), param);
+        AddParam((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
     public unsafe static byte QueueIntArgAlt(CCommandDispacher* self, int param)
     {
-        lsw((CCmdParams*)((nint)self + 8), param);
+        AddParamLong((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
     public unsafe static byte QueueDoubleArg(CCommandDispacher* self, double param)
     {
-        eyz((CCmdParams*)((nint)self + 8), param);
+        AddParam((CCmdParams*)((nint)self + 8), param);
         return 1;
     }
 
@@ -881,7 +881,7 @@ internal partial class Module
         byte* pBuffer,
         int numBytes)
     {
-        eyz((CCmdParams*)((nint)self + 8), pBuffer, numBytes);
+        AddParam((CCmdParams*)((nint)self + 8), pBuffer, numBytes);
         return 1;
     }
 
@@ -890,7 +890,7 @@ internal partial class Module
         byte* pBuffer,
         int numBytes)
     {
-        ezc((CCmdParams*)((nint)self + 8), pBuffer, numBytes);
+        AddParamCopy((CCmdParams*)((nint)self + 8), pBuffer, numBytes);
         return 1;
     }
 
@@ -899,52 +899,52 @@ internal partial class Module
     /// </summary>
     public unsafe static byte TryReadSByteStringArg(CCommandDispacher* self, sbyte* param)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadByteStringArg(CCommandDispacher* self, byte* param)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadUIntArg(CCommandDispacher* self, uint* param)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadUIntArgAlt(CCommandDispacher* self, uint* param)
     {
-        return (byte)(lsx((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParamULong((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadUShortArg(CCommandDispacher* self, ushort* param)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadShortArg(CCommandDispacher* self, short* param)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadIntArg(CCommandDispacher* self, int* param)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadIntArgAlt(CCommandDispacher* self, int* param)
     {
-        return (byte)(lsy((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParamLong((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadDoubleArg(CCommandDispacher* self, double* param)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
-    public unsafe static byte TryReadStringArg(CCommandDispacher* self, MessageHeader* param)
+    public unsafe static byte TryReadStringArg(CCommandDispacher* self, std.@string* param)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
     public unsafe static byte TryReadBufferArg(
@@ -952,7 +952,7 @@ internal partial class Module
         byte* pBuffer,
         int numBytes)
     {
-        return (byte)(ezd((CCmdParams*)((nint)self + 262188), pBuffer, numBytes) ? 1 : 0);
+        return (byte)(GetParam((CCmdParams*)((nint)self + 262188), pBuffer, numBytes) ? 1 : 0);
     }
 
     public unsafe static byte TryReadBufferCopy(
@@ -960,7 +960,7 @@ internal partial class Module
         byte* pBuffer,
         int numBytes)
     {
-        return (byte)(eze((CCmdParams*)((nint)self + 262188), pBuffer, numBytes) ? 1 : 0);
+        return (byte)(GetParamCopy((CCmdParams*)((nint)self + 262188), pBuffer, numBytes) ? 1 : 0);
     }
 
     /// <summary>
@@ -971,8 +971,8 @@ internal partial class Module
 
     public unsafe static byte DisconnectAllServers(CCommandDispacher* self)
     {
-        ffi(self, 0);
-        // The handle manager pointer lives at offset 528484. Close order is: ffi, then the COM
+        SetNvPhoneHandle(self, 0);
+        // The handle manager pointer lives at offset 528484. Close order is: SetNvPhoneHandle, then the COM
         // port, then all library servers.
         CloseComPort((CCmdCtr_HandleManager*)*(int*)((nint)self + 528484));
         QLIB_DisconnectAllServers();
@@ -981,15 +981,15 @@ internal partial class Module
 
     public unsafe static byte IsPhoneConnected(CCommandDispacher* self)
     {
-        ffi(self, 0);
+        SetNvPhoneHandle(self, 0);
         // Passing false means this query never triggers a reconnect.
         return QLIB_IsPhoneConnected(GetPhoneHandle((CCmdCtr_HandleManager*)*(int*)((nint)self + 528484), false, 0));
     }
 
-    public unsafe static void CheckFileExists(CCommandDispacher* self, MessageHeader* fileName)
+    public unsafe static void CheckFileExists(CCommandDispacher* self, std.@string* fileName)
     {
         // A missing file throws with its name in the message; nothing is returned on success.
-        string fName = new string(lgo(fileName));
+        string fName = new string(TextCStr(fileName));
         if (!File.Exists(fName))
         {
             throw new Exception("File Does Not Exist: " + fName);

@@ -3,27 +3,25 @@ using System.Runtime.InteropServices;
 // Native object types of the module: opaque structs that give only the size the code's offsets use.
 // Pointers inside them are 4 bytes (see Module.@new).
 
-/// <summary>std::string: +4 inline buffer of 16 or heap pointer, +20 size, +24 capacity.</summary>
-[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct MessageHeader { }
 [StructLayout(LayoutKind.Sequential, Size = 40)] internal struct ApiFuncPtrStruct { }
-[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct dm { }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct GenericTypeHandle { }
 [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct IGenericType { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dl { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dq { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dr { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ds { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dt { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct du { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dv { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dw { }
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct dx { }
-[StructLayout(LayoutKind.Sequential, Size = 32)] internal struct dy { }
-/// <summary>+0 the queued values (std.dz), +16 count, +20 next index to read.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct GenericByte { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct GenericSByte { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct GenericUShort { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct GenericShort { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct GenericInt { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct GenericUInt { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct GenericLong { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct GenericULong { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct GenericDouble { }
+[StructLayout(LayoutKind.Sequential, Size = 32)] internal struct GenericString { }
+/// <summary>+0 the queued values (ValueVector), +16 count, +20 next index to read.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 262180)] internal struct CCmdParams { }
 /// <summary>
 /// +0 NV phone handle, +8 queued parameters, +262188 call arguments, +528484 handle manager,
 /// +528488 API table (ApiFuncPtrStruct*), +528492 API count, +528496 NV definitions
-/// (XmlAttributeDefinition), +528512 NV values, +528528 read filter, +528544 write filter (std.mq).
+/// (XmlAttributeDefinition), +528512 NV values, +528528 read filter, +528544 write filter (WStringVector).
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 528560)] internal unsafe partial struct CCommandDispacher { }
 [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CCmdCtr_HandleManager { }
@@ -88,7 +86,7 @@ internal struct CQMSL_Async_Listener { [StructLayout(LayoutKind.Sequential, Size
 internal struct _bstr_t { [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct Data_t { } }
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HKEY__ { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HINSTANCE__ { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ne { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _com_ptr_t { }
 
 namespace ATL
 {
@@ -101,44 +99,48 @@ namespace ATL
     [StructLayout(LayoutKind.Sequential, Size = 44)] internal struct _ATL_WIN_MODULE70 { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CAtlBaseModule { }
     /// <summary>+0 buffer, +4 length, +8 capacity.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct co { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CSimpleArray { }
 }
 
 namespace std
 {
-    /// <summary>std::wstring: as MessageHeader with 2-byte characters, inline below 8.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct bk { }
+    /// <summary>std::string: +4 inline buffer of 16 or heap pointer, +20 size, +24 capacity.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct @string { }
+    /// <summary>std::wstring: as std.@string with 2-byte characters, inline below 8.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct wstring { }
     [StructLayout(LayoutKind.Sequential, Size = 40)] internal struct logic_error { }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct dp { }
-    /// <summary>Vector of dp: +4 first, +8 last, +12 end of storage.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct dz { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mo { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mp { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mq { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct hq { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct nj { }
     /// <summary>Format flags at +12.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ios_base { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct y { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct sentry { } }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct z { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct sentry { } }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct aa { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct sentry { } }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ab { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct sentry { } }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct jt { [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _Node { } }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct LogPacketListTypes { [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _Node { } }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct MessageListTypes { [StructLayout(LayoutKind.Sequential, Size = 88)] internal struct _Node { } }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Nonscalar_ptr_iterator_tag { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Scalar_ptr_iterator_tag { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct bidirectional_iterator_tag { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ea { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct eb { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct g { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct k { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct mt { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct mu { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct my { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct na { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct nb { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct nf { }
 }
+
+/// <summary>A queued parameter: +0 a GenericTypeHandle (its value object at +4), +12 the type tag.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct ParamValue { }
+/// <summary>Vector of ParamValue: +4 first, +8 last, +12 end of storage.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct ValueVector { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct XmlNvMemberVector { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct XmlNvVector { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct WStringVector { [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iterator { } [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct const_iterator { } }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct SourceEntryVector { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SourceStackItem { }
+[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ValueAllocator { }
+[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ValueVectorStorage { }
+[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct XmlNvMemberAllocator { }
+[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct XmlNvAllocator { }
+[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct StackElementAllocator { }
+[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct StackElementPointerAllocator { }
+[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct WStringAllocator { }
+[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct WStringVectorStorage { }
 
 /// <summary>The one log-packet manager: +0 its log filter (CQMSL_Async_LogFilter), +20 its lock.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 44)] internal unsafe partial struct CSingleLogPacketManager { }

@@ -12,7 +12,7 @@ using static Module;
 /// NV handling (README "NV items"). The state follows the API table; zeroed it is empty:
 /// +528496 the definitions (XmlAttributeDefinition: +4 first, +8 last, +12 end of 100-byte
 /// XmlAttribute), +528512 the values (+4 an array of std::string, one per definition index, empty =
-/// no value; +8 its count), +528528 the read filter and +528544 the write filter (std.mq of wstring
+/// no value; +8 its count), +528528 the read filter and +528544 the write filter (WStringVector of wstring
 /// keys: an id as decimal text or an EFS path). +0 holds the bound phone handle.
 /// </summary>
 internal unsafe partial struct CCommandDispacher
@@ -21,18 +21,18 @@ internal unsafe partial struct CCommandDispacher
     private const int ReadFilter = 528528, WriteFilter = 528544;
     private static readonly string[] Types = { "int8", "uint8", "int16", "uint16", "int32", "uint32", "int64", "uint64" };
 
-    private static int Count(CCommandDispacher* self) => (int)MpCount((std.mp*)((byte*)self + 528496));
+    private static int Count(CCommandDispacher* self) => (int)XmlNvCount((XmlNvVector*)((byte*)self + 528496));
 
     private static bool Known(CCommandDispacher* self, int index) => (uint)index < (uint)Count(self);
 
     private static XmlAttribute* Item(CCommandDispacher* self, int index) => (XmlAttribute*)(*(int*)((byte*)self + 528500) + index * 100);
 
-    private static MessageHeader* Value(CCommandDispacher* self, int index) => (MessageHeader*)(*(int*)((byte*)self + 528516) + index * 28);
+    private static std.@string* Value(CCommandDispacher* self, int index) => (std.@string*)(*(int*)((byte*)self + 528516) + index * 28);
 
-    private static bool HasValue(CCommandDispacher* self, int index) => lfk(Value(self, index)) != 0;
+    private static bool HasValue(CCommandDispacher* self, int index) => TextLength(Value(self, index)) != 0;
 
     /// <summary>A wstring of an item or member: +0 id / name, +28 name / type, +56 EFS path / count.</summary>
-    private static string Field(void* item, int offset) => GetWText((std.bk*)((byte*)item + offset));
+    private static string Field(void* item, int offset) => GetWText((std.wstring*)((byte*)item + offset));
 
     private static byte Result(int* resultCode, int code)
     {
@@ -54,9 +54,9 @@ internal unsafe partial struct CCommandDispacher
     private static List<(string name, string type, int count)> Members(XmlAttribute* item)
     {
         var members = new List<(string, string, int)>();
-        std.mo* vector = (std.mo*)((byte*)item + 84);
+        XmlNvMemberVector* vector = (XmlNvMemberVector*)((byte*)item + 84);
         byte* member = (byte*)*(int*)((byte*)vector + 4);
-        for (uint i = 0; i < hso(vector); i++, member += 84)
+        for (uint i = 0; i < XmlNvMemberCount(vector); i++, member += 84)
             members.Add((Field(member, 0), Field(member, 28), int.Parse(Field(member, 56), CultureInfo.InvariantCulture)));
         return members;
     }
@@ -140,12 +140,12 @@ internal unsafe partial struct CCommandDispacher
     }
 
     private static byte[] GetValue(CCommandDispacher* self, int index) =>
-        new ReadOnlySpan<byte>(lgo(Value(self, index)), (int)lfk(Value(self, index))).ToArray();
+        new ReadOnlySpan<byte>(TextCStr(Value(self, index)), (int)TextLength(Value(self, index))).ToArray();
 
     private static void SetValue(CCommandDispacher* self, int index, ReadOnlySpan<byte> data)
     {
-        lqc(Value(self, index), (uint)data.Length);
-        data.CopyTo(new Span<byte>(lgo(Value(self, index)), data.Length));
+        ResizeText(Value(self, index), (uint)data.Length);
+        data.CopyTo(new Span<byte>(TextCStr(Value(self, index)), data.Length));
     }
 
     /// <summary>Copies NUL-terminated ASCII when it fits *size bytes; *size gets the bytes written or needed.</summary>
@@ -163,7 +163,7 @@ internal unsafe partial struct CCommandDispacher
     /// <summary>CheckFileExists on a path: a missing file throws with its name.</summary>
     private static void CheckFile(CCommandDispacher* self, string path)
     {
-        MessageHeader name = default;
+        std.@string name = default;
         SetText(&name, path ?? "");
         try
         {
@@ -171,7 +171,7 @@ internal unsafe partial struct CCommandDispacher
         }
         finally
         {
-            leh(&name);
+            DestroyText(&name);
         }
     }
 
@@ -237,17 +237,17 @@ internal unsafe partial struct CCommandDispacher
         {
             // The arena hands out zeroed memory, which is an empty wstring and an empty vector.
             XmlAttribute* item = (XmlAttribute*)*(int*)((byte*)self + 528504);
-            SetWText((std.bk*)item, id);
-            SetWText((std.bk*)((byte*)item + 28), name);
-            SetWText((std.bk*)((byte*)item + 56), efsPath);
-            std.mo* vector = (std.mo*)((byte*)item + 84);
-            if (hsq(vector, (uint)members.Length))
+            SetWText((std.wstring*)item, id);
+            SetWText((std.wstring*)((byte*)item + 28), name);
+            SetWText((std.wstring*)((byte*)item + 56), efsPath);
+            XmlNvMemberVector* vector = (XmlNvMemberVector*)((byte*)item + 84);
+            if (AllocateXmlNvMembers(vector, (uint)members.Length))
                 foreach (var member in members)
                 {
-                    std.bk* last = (std.bk*)*(int*)((byte*)vector + 8);
+                    std.wstring* last = (std.wstring*)*(int*)((byte*)vector + 8);
                     SetWText(last, member.name);
-                    SetWText((std.bk*)((byte*)last + 28), member.type);
-                    SetWText((std.bk*)((byte*)last + 56), member.count.ToString(CultureInfo.InvariantCulture));
+                    SetWText((std.wstring*)((byte*)last + 28), member.type);
+                    SetWText((std.wstring*)((byte*)last + 56), member.count.ToString(CultureInfo.InvariantCulture));
                     *(int*)((byte*)vector + 8) += 84;
                 }
             *(int*)((byte*)self + 528504) += 100;
@@ -364,7 +364,7 @@ internal unsafe partial struct CCommandDispacher
     public static byte QMSL_Cmd_NV_ClearNVValues(CCommandDispacher* self)
     {
         for (int i = 0; i < *(int*)((byte*)self + 528520); i++)
-            leh(Value(self, i));
+            DestroyText(Value(self, i));
         return 1;
     }
 
@@ -372,7 +372,7 @@ internal unsafe partial struct CCommandDispacher
     {
         if (!Known(self, iIndex))
             return Result(iResultCode, NotDefined);
-        leh(Value(self, iIndex));
+        DestroyText(Value(self, iIndex));
         return Result(iResultCode, Ok);
     }
 
@@ -490,10 +490,10 @@ internal unsafe partial struct CCommandDispacher
     /// <summary>An empty filter passes every item; otherwise one of its keys is the item's id or EFS path.</summary>
     private static bool Passes(CCommandDispacher* self, int filter, XmlAttribute* item)
     {
-        std.mq* keys = (std.mq*)((byte*)self + filter);
+        WStringVector* keys = (WStringVector*)((byte*)self + filter);
         for (uint i = 0; i < BufferSize(keys); i++)
         {
-            string key = GetWText((std.bk*)(*(int*)((byte*)keys + 4) + (int)i * 28));
+            string key = GetWText((std.wstring*)(*(int*)((byte*)keys + 4) + (int)i * 28));
             if (key == Field(item, 0) || key == Field(item, 56))
                 return true;
         }
@@ -513,15 +513,15 @@ internal unsafe partial struct CCommandDispacher
         {
             return Result(resultCode, BadFile);
         }
-        std.mq* keys = (std.mq*)((byte*)self + filter);
-        std.mq grown = default;
+        WStringVector* keys = (WStringVector*)((byte*)self + filter);
+        WStringVector grown = default;
         if (AllocateBuffer(&grown, BufferSize(keys) + (uint)added.Count))
         {
-            std.bk* last = InsertRangeAt(&grown, (std.bk*)*(int*)((byte*)keys + 4), (std.bk*)*(int*)((byte*)keys + 8), (std.bk*)*(int*)((byte*)&grown + 4));
+            std.wstring* last = InsertRangeAt(&grown, (std.wstring*)*(int*)((byte*)keys + 4), (std.wstring*)*(int*)((byte*)keys + 8), (std.wstring*)*(int*)((byte*)&grown + 4));
             foreach (string key in added)
             {
                 SetWText(last, key);
-                last = (std.bk*)((byte*)last + 28);
+                last = (std.wstring*)((byte*)last + 28);
             }
             *(int*)((byte*)&grown + 8) = (int)last;
             ClearBuffer(keys);
@@ -538,13 +538,13 @@ internal unsafe partial struct CCommandDispacher
 
     public static byte QMSL_Cmd_NV_ClearReadFilters(CCommandDispacher* self)
     {
-        ClearBuffer((std.mq*)((byte*)self + ReadFilter));
+        ClearBuffer((WStringVector*)((byte*)self + ReadFilter));
         return 1;
     }
 
     public static byte QMSL_Cmd_NV_ClearWriteFilters(CCommandDispacher* self)
     {
-        ClearBuffer((std.mq*)((byte*)self + WriteFilter));
+        ClearBuffer((WStringVector*)((byte*)self + WriteFilter));
         return 1;
     }
 
@@ -559,10 +559,10 @@ internal unsafe partial struct CCommandDispacher
             int nvId = int.Parse(id, CultureInfo.InvariantCulture);
             return (write ? QLIB_WriteNVItem(phone, nvId, data, *size) : QLIB_ReadNVItem(phone, nvId, data, size)) != 0;
         }
-        MessageHeader path = default;
-        wstring2string(&path, (std.bk*)((byte*)item + 56));
-        byte ok = write ? QLIB_WriteEFSFile(phone, lgo(&path), data, *size) : QLIB_ReadEFSFile(phone, lgo(&path), data, size);
-        leh(&path);
+        std.@string path = default;
+        wstring2string(&path, (std.wstring*)((byte*)item + 56));
+        byte ok = write ? QLIB_WriteEFSFile(phone, TextCStr(&path), data, *size) : QLIB_ReadEFSFile(phone, TextCStr(&path), data, size);
+        DestroyText(&path);
         return ok != 0;
     }
 

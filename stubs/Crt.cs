@@ -138,7 +138,7 @@ internal unsafe partial class Module
 
     public static void _com_issue_error(int hr) => throw new COMException("COM error", hr);
 
-    public static void evm(int hr) => throw new COMException("ATL error", hr);
+    public static void AtlThrow(int hr) => throw new COMException("ATL error", hr);
 
     // BSTR: the byte length in the 4 bytes before the text, a 2-byte NUL after it.
     public static int SysAllocStringByteLen(int s, uint bytes)
@@ -205,7 +205,7 @@ internal unsafe partial class Module
         return 0;
     }
 
-    // std::string (MessageHeader) and std::wstring (std.bk): +4 a 16-byte inline buffer or, from a
+    // std.@string and std.wstring: +4 a 16-byte inline buffer or, from a
     // capacity of 16 bytes on, a heap pointer; +20 size; +24 capacity in characters.
     private static byte* TextData(void* s, int width) =>
         *(uint*)((byte*)s + 24) * width >= 16 ? (byte*)*(int*)((byte*)s + 4) : (byte*)s + 4;
@@ -246,82 +246,74 @@ internal unsafe partial class Module
         Buffer.MemoryCopy(text, TextData(d, width), n * width, n * width);
     }
 
-    public static sbyte* lgo(MessageHeader* s) => (sbyte*)TextData(s, 1);
+    public static sbyte* TextCStr(std.@string* s) => (sbyte*)TextData(s, 1);
 
-    public static uint lfk(MessageHeader* s) => *(uint*)((byte*)s + 20);
+    public static uint TextLength(std.@string* s) => *(uint*)((byte*)s + 20);
 
-    public static sbyte* lfn(MessageHeader* s, uint index) => (sbyte*)TextData(s, 1) + index;
+    public static sbyte* TextCharAt(std.@string* s, uint index) => (sbyte*)TextData(s, 1) + index;
 
-    public static sbyte* ltv(MessageHeader* s, uint index) => (sbyte*)TextData(s, 1) + index;
+    public static void ResizeText(std.@string* s, uint n) => TextResize(s, n, 1);
 
-    public static void lqc(MessageHeader* s, uint n) => TextResize(s, n, 1);
-
-    public static MessageHeader* lgq(MessageHeader* d, MessageHeader* s)
+    public static std.@string* AssignText(std.@string* d, std.@string* s)
     {
         if (d != s)
-            TextAssign(d, TextData(s, 1), lfk(s), 1);
+            TextAssign(d, TextData(s, 1), TextLength(s), 1);
         return d;
     }
 
-    public static MessageHeader* AssignText(MessageHeader* d, MessageHeader* s) => lgq(d, s);
-
-    public static MessageHeader* lej(MessageHeader* d, MessageHeader* s)
+    public static std.@string* CopyConstructText(std.@string* d, std.@string* s)
     {
         new Span<byte>(d, 28).Clear();
         TextFree(d, 1);
-        return lgq(d, s);
+        return AssignText(d, s);
     }
 
-    public static void leh(MessageHeader* s) => TextFree(s, 1);
+    public static void DestroyText(std.@string* s) => TextFree(s, 1);
 
-    public static uint lga(std.bk* s) => *(uint*)((byte*)s + 20);
+    public static uint TextLength(std.wstring* s) => *(uint*)((byte*)s + 20);
 
-    public static ushort* lgd(std.bk* s, uint index) => (ushort*)TextData(s, 2) + index;
+    public static ushort* TextCharAt(std.wstring* s, uint index) => (ushort*)TextData(s, 2) + index;
 
-    public static ushort* ltw(std.bk* s, uint index) => (ushort*)TextData(s, 2) + index;
+    public static void ResizeText(std.wstring* s, uint n) => TextResize(s, n, 2);
 
-    public static void lqd(std.bk* s, uint n) => TextResize(s, n, 2);
-
-    public static std.bk* lpe(std.bk* d, std.bk* s)
+    public static std.wstring* AssignText(std.wstring* d, std.wstring* s)
     {
         if (d != s)
-            TextAssign(d, TextData(s, 2), lga(s), 2);
+            TextAssign(d, TextData(s, 2), TextLength(s), 2);
         return d;
     }
 
-    public static std.bk* lem(std.bk* d, std.bk* s)
+    public static std.wstring* CopyConstructText(std.wstring* d, std.wstring* s)
     {
         new Span<byte>(d, 28).Clear();
         TextFree(d, 2);
-        return lpe(d, s);
+        return AssignText(d, s);
     }
 
-    public static void lek(std.bk* s) => TextFree(s, 2);
+    public static void DestroyText(std.wstring* s) => TextFree(s, 2);
 
     /// <summary>Builds a std::string from managed text, one byte a character (Latin-1).</summary>
-    public static void SetText(MessageHeader* s, string text)
+    public static void SetText(std.@string* s, string text)
     {
         fixed (byte* p = Encoding.Latin1.GetBytes(text))
             TextAssign(s, p, (uint)text.Length, 1);
     }
 
-    public static string GetText(MessageHeader* s) => Encoding.Latin1.GetString((byte*)lgo(s), (int)lfk(s));
+    public static string GetText(std.@string* s) => Encoding.Latin1.GetString((byte*)TextCStr(s), (int)TextLength(s));
 
-    public static void SetWText(std.bk* s, string text)
+    public static void SetWText(std.wstring* s, string text)
     {
         fixed (char* p = text)
             TextAssign(s, (byte*)p, (uint)text.Length, 2);
     }
 
-    public static string GetWText(std.bk* s) => new string((char*)lgd(s, 0), 0, (int)lga(s));
+    public static string GetWText(std.wstring* s) => new string((char*)TextCharAt(s, 0), 0, (int)TextLength(s));
 
     // std::ios_base format flags at +12.
-    public static int lqo(std.ios_base* s, int flags, int mask)
+    public static int SetIosFlags(std.ios_base* s, int flags, int mask)
     {
         int old = *(int*)((byte*)s + 12);
         *(int*)((byte*)s + 12) = (old & ~mask) | (flags & mask);
         return old;
     }
-
-    public static int SetIosFlags(std.ios_base* s, int flags, int mask) => lqo(s, flags, mask);
 }

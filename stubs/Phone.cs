@@ -96,7 +96,7 @@ internal unsafe partial class Module
     private static QDART.Stubs.PhoneStandIn.Phone lastConnected;
 
     /// <summary>Connects the phone on a COM port; null when no phone is attached there.</summary>
-    public static void* ksr(ushort comPort, uint waitMs)
+    public static void* ConnectPhone(ushort comPort, uint waitMs)
     {
         lock (QDART.Stubs.PhoneStandIn.Phones)
         {
@@ -109,8 +109,8 @@ internal unsafe partial class Module
         }
     }
 
-    /// <summary>Disconnects the phone that ksr connected last.</summary>
-    public static void ksz()
+    /// <summary>Disconnects the phone that ConnectPhone connected last.</summary>
+    public static void DisconnectPhone()
     {
         if (lastConnected != null)
             lastConnected.Connected = false;

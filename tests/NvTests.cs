@@ -197,24 +197,24 @@ public unsafe class NvTests
     [Fact]
     public void WideAndNarrowStringsConvert()
     {
-        MessageHeader narrow = default;
-        std.bk wide = default;
+        std.@string narrow = default;
+        std.wstring wide = default;
         SetText(&narrow, "A\u00e9z");
         string2wstring(&wide, &narrow);
         Assert.Equal("A\u00e9z", GetWText(&wide));
         SetWText(&wide, "\u00ff\u0100");
         wstring2string(&narrow, &wide);
         Assert.Equal("\u00ff ", GetText(&narrow));
-        leh(&narrow);
-        lek(&wide);
+        DestroyText(&narrow);
+        DestroyText(&wide);
     }
 
-    static void Fill(std.mo* members, uint capacity, string names)
+    static void Fill(XmlNvMemberVector* members, uint capacity, string names)
     {
-        hsq(members, capacity);
+        AllocateXmlNvMembers(members, capacity);
         foreach (string name in names.Split(',', StringSplitOptions.RemoveEmptyEntries))
         {
-            std.bk* last = (std.bk*)*(int*)((byte*)members + 8);
+            std.wstring* last = (std.wstring*)*(int*)((byte*)members + 8);
             SetWText(last, name);
             SetWText(last + 1, "uint8");
             SetWText(last + 2, "1");
@@ -222,11 +222,11 @@ public unsafe class NvTests
         }
     }
 
-    static string Names(std.mo* members)
+    static string Names(XmlNvMemberVector* members)
     {
-        var names = new string[hso(members)];
+        var names = new string[XmlNvMemberCount(members)];
         for (int i = 0; i < names.Length; i++)
-            names[i] = GetWText((std.bk*)(*(int*)((byte*)members + 4) + i * 84));
+            names[i] = GetWText((std.wstring*)(*(int*)((byte*)members + 4) + i * 84));
         return string.Join(",", names);
     }
 
@@ -237,15 +237,15 @@ public unsafe class NvTests
     [InlineData(2, "x,y", "", false)]
     public void AssignMoContentsCopiesOnEachBranch(uint capacity, string target, string source, bool sameBlock)
     {
-        std.mo t = default, s = default;
+        XmlNvMemberVector t = default, s = default;
         Fill(&t, capacity, target);
         Fill(&s, 3, source);
         int block = *(int*)((byte*)&t + 4);
-        AssignMoContents(&t, &s);
-        AssignMoContents(&t, &t);
+        AssignXmlNvMemberVector(&t, &s);
+        AssignXmlNvMemberVector(&t, &t);
         Assert.Equal(source, Names(&t));
         Assert.Equal(sameBlock, block == *(int*)((byte*)&t + 4));
-        ClearMo(&t);
-        ClearMo(&s);
+        ClearXmlNvMemberVector(&t);
+        ClearXmlNvMemberVector(&s);
     }
 }
