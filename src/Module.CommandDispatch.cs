@@ -619,7 +619,7 @@ internal partial class Module
 
     public unsafe static ParamValue* GetIteratorPointer(ValueVector.iterator* self) => (ParamValue*)*(int*)self;
 
-    public unsafe static uint GetMaxVectorSize(ValueVector* self) => (uint)268435455;
+    public unsafe static uint GetMaxVectorSize(ValueVector* self) => 268435455u;
 
     [SpecialName]
     public unsafe static ValueAllocator* AssignValueAllocator(ValueAllocator* self, ValueAllocator* other) => self;
@@ -640,7 +640,7 @@ internal partial class Module
 
     public unsafe static ParamValue* GetConstIteratorPointer(ValueVector.const_iterator* self) => (ParamValue*)*(int*)self;
 
-    public unsafe static uint GetMaxAllocSize(ValueAllocator* self) => (uint)268435455;
+    public unsafe static uint GetMaxAllocSize(ValueAllocator* self) => 268435455u;
 
     public unsafe static ValueVector.iterator* OffsetIterator(
         ValueVector.iterator* self,

@@ -115,7 +115,7 @@ namespace QDART.QMSL_CommandCenter
             QMSL_TL_CTL_Atom_set_async_filename(QMSL_Budget_Gold(), hPhone, filename);
             QMSL_TL_CTL_Atom_async_start(QMSL_Budget_Gold(), hPhone);
 
-            return (byte)1;
+            return 1;
         }
         /// <summary>
         /// Stops capture before destroying the pipe, the reverse of the start sequence. This also
@@ -127,7 +127,7 @@ namespace QDART.QMSL_CommandCenter
 
             QMSL_TL_CTL_Atom_async_stop(QMSL_Budget_Gold(), hPhone);
             QMSL_TL_CTL_destroy_async_pipe(QMSL_Budget_Gold(), hPhone);
-            return (byte)1;
+            return 1;
         }
         public uint GetNumAsyncTextLogs()
         {
