@@ -88,9 +88,9 @@ internal unsafe partial struct CCommandDispacher
         return 1;
     }
 
-    public static byte QMSL_CmdDispatcher_AddParamULong(CCommandDispacher* self, uint param) => QueueUIntArgAlt(self, param);
+    public static byte QMSL_CmdDispatcher_AddParamULong(CCommandDispacher* self, uint param) => QueueULongArg(self, param);
 
-    public static byte QMSL_CmdDispatcher_AddParamLong(CCommandDispacher* self, int param) => QueueIntArgAlt(self, param);
+    public static byte QMSL_CmdDispatcher_AddParamLong(CCommandDispacher* self, int param) => QueueLongArg(self, param);
 
     public static byte QMSL_CmdDispatcher_Reset(CCommandDispacher* self) => ResetCommandDispatcher(self);
 

@@ -840,7 +840,7 @@ internal partial class Module
         return 1;
     }
 
-    public unsafe static byte QueueUIntArgAlt(CCommandDispacher* self, uint param)
+    public unsafe static byte QueueULongArg(CCommandDispacher* self, uint param)
     {
         AddParamULong((CCmdParams*)((nint)self + 8), param);
         return 1;
@@ -864,7 +864,7 @@ internal partial class Module
         return 1;
     }
 
-    public unsafe static byte QueueIntArgAlt(CCommandDispacher* self, int param)
+    public unsafe static byte QueueLongArg(CCommandDispacher* self, int param)
     {
         AddParamLong((CCmdParams*)((nint)self + 8), param);
         return 1;
@@ -897,12 +897,12 @@ internal partial class Module
     /// <summary>
     /// Returns 1 only when the read call reports success, and 0 otherwise.
     /// </summary>
-    public unsafe static byte TryReadSByteStringArg(CCommandDispacher* self, sbyte* param)
+    public unsafe static byte TryReadSByteArg(CCommandDispacher* self, sbyte* param)
     {
         return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
-    public unsafe static byte TryReadByteStringArg(CCommandDispacher* self, byte* param)
+    public unsafe static byte TryReadByteArg(CCommandDispacher* self, byte* param)
     {
         return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
@@ -912,7 +912,7 @@ internal partial class Module
         return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
-    public unsafe static byte TryReadUIntArgAlt(CCommandDispacher* self, uint* param)
+    public unsafe static byte TryReadULongArg(CCommandDispacher* self, uint* param)
     {
         return (byte)(GetParamULong((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
@@ -932,7 +932,7 @@ internal partial class Module
         return (byte)(GetParam((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }
 
-    public unsafe static byte TryReadIntArgAlt(CCommandDispacher* self, int* param)
+    public unsafe static byte TryReadLongArg(CCommandDispacher* self, int* param)
     {
         return (byte)(GetParamLong((CCmdParams*)((nint)self + 262188), param) ? 1 : 0);
     }

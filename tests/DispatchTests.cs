@@ -17,8 +17,8 @@ public unsafe class DispatchTests
             QueueUShortArg(d, 60000);
             QueueIntArg(d, -70000);
             QueueUIntArg(d, 4000000000u);
-            QueueIntArgAlt(d, -8);
-            QueueUIntArgAlt(d, 9u);
+            QueueLongArg(d, -8);
+            QueueULongArg(d, 9u);
             QueueDoubleArg(d, 2.5);
         }
         byte[] bytes = { 1, 2, 3 };
@@ -32,15 +32,15 @@ public unsafe class DispatchTests
         {
             sbyte c; byte uc; short s; ushort us; int n; uint u; int l; uint ul; double x;
             Assert.Equal(0, TryReadIntArg(d, &n));
-            Assert.Equal(1, TryReadSByteStringArg(d, &c));
-            Assert.Equal(1, TryReadByteStringArg(d, &uc));
+            Assert.Equal(1, TryReadSByteArg(d, &c));
+            Assert.Equal(1, TryReadByteArg(d, &uc));
             Assert.Equal(1, TryReadShortArg(d, &s));
             Assert.Equal(1, TryReadUShortArg(d, &us));
             Assert.Equal(1, TryReadIntArg(d, &n));
-            Assert.Equal(0, TryReadIntArgAlt(d, &l));
+            Assert.Equal(0, TryReadLongArg(d, &l));
             Assert.Equal(1, TryReadUIntArg(d, &u));
-            Assert.Equal(1, TryReadIntArgAlt(d, &l));
-            Assert.Equal(1, TryReadUIntArgAlt(d, &ul));
+            Assert.Equal(1, TryReadLongArg(d, &l));
+            Assert.Equal(1, TryReadULongArg(d, &ul));
             Assert.Equal(1, TryReadDoubleArg(d, &x));
             Assert.Equal((-5, 200, -300, 60000, -70000, 4000000000u, -8, 9u, 2.5), (c, uc, s, us, n, u, l, ul, x));
         }
